@@ -1,0 +1,9 @@
+namespace Cysaren.License
+{
+    public interface ILicenseCli
+    {
+        void Deregister();
+        bool Register();
+        bool RegisterOrQuery();
+    }
+}

@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+
+namespace Cysaren.License
+{
+    public interface INetworkCheckClient
+    {
+        #region Public methods
+
+        Task<NetworkCheckResult> CheckAsync();
+
+        #endregion
+    }
+}
