@@ -10,6 +10,16 @@ namespace Cysaren.ServiceModel.Clients
         bool mIsFaulted = false , mIsClosed = false;
         TWcfContract _ContractInstance;
         EventHandler _ChannelClosed, _ChannelFaulted;
+        public WcfClientChannel(TWcfContract pChannel)
+        {
+            _ContractInstance = pChannel;
+            _ChannelInstance = pChannel as ICommunicationObject;
+            if (_ChannelInstance != null)
+            {
+                _ChannelInstance.Closed += _ChannelInstance_Closed;
+                _ChannelInstance.Faulted += _ChannelInstance_Faulted;
+            }
+        }
         #region Properties
         public bool IsFaulted
         {
