@@ -202,7 +202,7 @@ namespace Cysaren.WebAccessMvc.Classes
         /// <param name="pAppendGroups">Defines if you want to append all <see cref="AdGroup"/>, that are assigned to the user.</param>
         /// <exception cref="InvalidArgumentException">Is thrown if one of the required arguments is <see cref="null"/> or empty.</exception>
         /// <returns>Returns a <see cref="AdUser"/> object if a user is found, otherwise <see cref="null"/>.</returns>
-        public static async Task<AdUser> FindUserInAd(string pSearchString, IdentityType pIdentityType, string pDomain, bool pAppendGroups)
+        public static async Task<AdUser> FindUserInAd(string pSearchString, IdentityType pIdentityType, string pDomain, bool pAppendGroups = false)
         {
             // The directory calls block, so they run on the thread pool; ConfigureAwait(false)
             // avoids resuming on the ASP.NET request context.
@@ -315,7 +315,7 @@ namespace Cysaren.WebAccessMvc.Classes
         /// <param name="pAttachGroups">Defines if the groups that are assigned to the user, should be attached.</param>
         /// <returns>Returns a object of the type <see cref="AdUser"/>, if a user is found, otherwise <see cref="null"/>.</returns>
         /// <exception cref="InvalidArgumentException">Is thrown if one of the required arguments is <see cref="string.Empty"/> or <see cref="null"/>.</exception>
-        public static async Task<AdUser> FindUserOnLocalMachine(string pSearchString, IdentityType pIdentityType, bool pAttachGroups)
+        public static async Task<AdUser> FindUserOnLocalMachine(string pSearchString, IdentityType pIdentityType, bool pAttachGroups = false)
         {
             return await Task.Run(() =>
             {

@@ -4,12 +4,10 @@ using System.Linq;
 using System.Security.Principal;
 using System.Xml.Serialization;
 using Cysaren.ActiveDirectory;
-using Cysaren.Utils;
 using Cysaren.WebAccessMvc.Interfaces;
 using System;
 using System.Security;
 using System.Globalization;
-using Cysaren.WebService;
 
 namespace Cysaren.WebAccessMvc.Classes
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Web;
 using System.Xml.Serialization;
-using Cysaren.OleClient;
-using Cysaren.ReportDataServiceProvider;
 using Cysaren.WebAccessMvc.Exceptions;
 using Cysaren.WebAccessMvc.Interfaces;
 using Cysaren.WebAccessMvc.Models;

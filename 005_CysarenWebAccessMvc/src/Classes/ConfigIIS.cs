@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Net;
 using System.Xml.Serialization;
-using Cysaren.WebAccessMvc.Resources;
+using Resources;
 
 namespace Cysaren.WebAccessMvc.Classes;
 

@@ -26,5 +26,6 @@ namespace Cysaren.WebAccessMvc.Classes
         /// has to be done due to inexact reading from CheckJobRunDataPartialStorageSize.
         /// </summary>
         public static readonly double LicenseBuffer = 1.02;
+        public const string cValidMinimumGlobalOptionsAppVersion = "7.0";
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Web;
-using Cysaren.AdsInformations;
 using Cysaren.WebAccessMvc.ErrorReporting;
 using Cysaren.WebAccessMvc.ErrorReporting.Persistence;
 using Cysaren.WebAccessMvc.Exceptions;

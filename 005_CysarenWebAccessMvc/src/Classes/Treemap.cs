@@ -5,7 +5,6 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Web;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using Cysaren.AdsInformations;
 using Cysaren.WebAccessMvc.ErrorReporting;
 using Cysaren.WebAccessMvc.Exceptions;
 using Cysaren.WebAccessMvc.Helpers;

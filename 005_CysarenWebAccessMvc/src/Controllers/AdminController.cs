@@ -338,7 +338,7 @@ namespace Cysaren.WebAccessMvc.Controllers
 
             if (!pState) // <==> on deactivation of debug log, the log gets packed to zip!
             {
-                string result = Classes.DebugLog.ZipAllLogFiles();
+                var result = Classes.DebugLog.ZipAllLogFiles();
                 return Json(result);
             }
 

@@ -9,7 +9,7 @@ namespace Cysaren.WebAccessMvc.Controllers
   using System.Web.Script.Serialization;
 
   using Cysaren.WebAccessMvc.Classes;
-  using Cysaren.WebAccessMvc.Classes.Treemap;
+  using static Cysaren.WebAccessMvc.Classes.Treemap;
   using Cysaren.WebAccessMvc.Service;
   using Cysaren.WebAccessMvc.Models;
 

@@ -7,7 +7,7 @@ namespace Cysaren.WebAccessMvc.Controllers
     using Cysaren.WebAccessMvc.Attributes;
     using Cysaren.WebAccessMvc.Classes;
     using Cysaren.WebAccessMvc.Exceptions;
-    using Cysaren.WebAccessMvc.Helpers.InfoTypes;
+    using static Cysaren.WebAccessMvc.Helpers.InfoTypes;
     using Cysaren.WebAccessMvc.Models;
     using Cysaren.WebAccessMvc.Service;
 

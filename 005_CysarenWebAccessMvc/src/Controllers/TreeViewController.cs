@@ -9,7 +9,7 @@ using System.Web.Mvc;
 using System.Web.SessionState;
 using Cysaren.WebAccessMvc.Attributes;
 using Cysaren.WebAccessMvc.Classes;
-using Cysaren.WebAccessMvc.Helpers.InfoTypes;
+using static Cysaren.WebAccessMvc.Helpers.InfoTypes;
 using Cysaren.WebAccessMvc.Models;
 using Cysaren.WebAccessMvc.Service;
 using Constants = Cysaren.WebAccessMvc.Classes.Constants;

@@ -1,4 +1,4 @@
-using CysarenUtilsCore;
+using static Cysaren.CysarenUtilsCore;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -24,6 +24,7 @@ namespace Cysaren.WebAccessMvc.Helpers
             Size = 2,
             Allocated = 3,
             Percent = 4,
+            NameDetail = 5,
             /// <summary>
             /// Numbers 5 and 6 are not used in this enum.
             /// </summary>
@@ -64,6 +65,7 @@ namespace Cysaren.WebAccessMvc.Helpers
             OwnPermissions = 41,
             LinkTarget = 42,
             FilesChange = 43,
+            Unknown = -1,
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace Cysaren.Security.Cryptography
                 // process with exit code -1 instead of returning.
                 if (pHandleResult)
                 {
-                    MessageBox.Show(Resources.ArmadilloInitializationError_MessageV, Resources.ArmadilloInitializationError_Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(Properties.Resources.ArmadilloInitializationError_MessageV, Properties.Resources.ArmadilloInitializationError_Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Environment.Exit(-1);
                 }
 
