@@ -17,7 +17,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Program = Cysaren.WebAccess.Mvc.CustomSetup.Program;
-using Resources = Cysaren.WebAccess.Mvc.CustomSetup.Resources;
+using SetupResources = Cysaren.WebAccess.Mvc.CustomSetup.Resources;
 
 internal static class SetupHelper
 {
@@ -88,7 +88,7 @@ internal static class SetupHelper
         {
             // Retry runs the whole method again, rereading the stored setup so a binding corrected
             // meanwhile is picked up; each retry adds a stack frame. Cancel returns false.
-            var result = MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}", exception.Message, Resources.Setup.GetBlank(), Resources.Setup.GetPleaseConfigureAValidBinding()), Resources.Setup.GetInvalidUri(), MessageBoxButtons.RetryCancel, MessageBoxIcon.Exclamation);
+            var result = MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}", exception.Message, SetupResources.Setup.GetBlank(), SetupResources.Setup.GetPleaseConfigureAValidBinding()), SetupResources.Setup.GetInvalidUri(), MessageBoxButtons.RetryCancel, MessageBoxIcon.Exclamation);
 
             if (result == DialogResult.Retry)
             {
@@ -101,11 +101,11 @@ internal static class SetupHelper
         // Create the shortcuts in the installation folder.
         CreateShortcutUrl(AppModel.ApplicationRootPath, InternetLinkOpenWebInBrowserString, urlToOpenWebInBrowser);
         CreateShortcutUrl(AppModel.ApplicationRootPath, InternetLinkConfigureString, urlToConfigureWebPortal);
-        CreateShortcutFile(AppModel.ApplicationRootPath, ConfigureDatabaseShortcutWithExtensionString, pathToSpaceObServerBackend, Resources.Setup.GetDescriptionDatabaseConfig(), "/CONNECTIONSTRING", iconFile);
+        CreateShortcutFile(AppModel.ApplicationRootPath, ConfigureDatabaseShortcutWithExtensionString, pathToSpaceObServerBackend, SetupResources.Setup.GetDescriptionDatabaseConfig(), "/CONNECTIONSTRING", iconFile);
         // The role shortcut differs between locations only in its context switch:
         // /CONTEXTINSTALLATIONFOLDER here and /CONTEXTSTARTMENU in the start-menu copy.
-        CreateShortcutFile(AppModel.ApplicationRootPath, ConfigureRoleShortcutWithExtensionString, pathToCustomSetup, Resources.Setup.GetDescriptionShowAdminRoleConfig(), "/SHOWADMINROLE /CONTEXTINSTALLATIONFOLDER", iconFile);
-        CreateShortcutFile(AppModel.ApplicationRootPath, ChangeKeyShortcutWithExtensionString, pathToLicenseManager, Resources.Setup.GetDescriptionChangeKeyDialog(), "license query", iconFile);
+        CreateShortcutFile(AppModel.ApplicationRootPath, ConfigureRoleShortcutWithExtensionString, pathToCustomSetup, SetupResources.Setup.GetDescriptionShowAdminRoleConfig(), "/SHOWADMINROLE /CONTEXTINSTALLATIONFOLDER", iconFile);
+        CreateShortcutFile(AppModel.ApplicationRootPath, ChangeKeyShortcutWithExtensionString, pathToLicenseManager, SetupResources.Setup.GetDescriptionChangeKeyDialog(), "license query", iconFile);
 
         // The start-menu folder may not exist yet, for example after RemoveStartMenuFolder; the
         // shortcut writers below need it to exist.
@@ -117,12 +117,12 @@ internal static class SetupHelper
         CreateShortcutUrl(Program.PathToStartMenu, InternetLinkOpenWebInBrowserString, urlToOpenWebInBrowser);
         CreateShortcutUrl(Program.PathToStartMenu, InternetLinkConfigureString, urlToConfigureWebPortal);
 
-        CreateShortcutFile(Program.PathToStartMenu, ConfigureDatabaseShortcutWithExtensionString, pathToSpaceObServerBackend, Resources.Setup.GetDescriptionDatabaseConfig(), "/CONNECTIONSTRING", iconFile);
-        CreateShortcutFile(Program.PathToStartMenu, ConfigureRoleShortcutWithExtensionString, pathToCustomSetup, Resources.Setup.GetDescriptionShowAdminRoleConfig(), "/SHOWADMINROLE /CONTEXTSTARTMENU", iconFile);
-        CreateShortcutFile(Program.PathToStartMenu, ChangeKeyShortcutWithExtensionString, pathToLicenseManager, Resources.Setup.GetDescriptionChangeKeyDialog(), "license query", iconFile);
+        CreateShortcutFile(Program.PathToStartMenu, ConfigureDatabaseShortcutWithExtensionString, pathToSpaceObServerBackend, SetupResources.Setup.GetDescriptionDatabaseConfig(), "/CONNECTIONSTRING", iconFile);
+        CreateShortcutFile(Program.PathToStartMenu, ConfigureRoleShortcutWithExtensionString, pathToCustomSetup, SetupResources.Setup.GetDescriptionShowAdminRoleConfig(), "/SHOWADMINROLE /CONTEXTSTARTMENU", iconFile);
+        CreateShortcutFile(Program.PathToStartMenu, ChangeKeyShortcutWithExtensionString, pathToLicenseManager, SetupResources.Setup.GetDescriptionChangeKeyDialog(), "license query", iconFile);
         // The help shortcut has no arguments and no icon, so the Windows Script Host defaults for
         // both remain.
-        CreateShortcutFile(Program.PathToStartMenu, HelpShortcutWithExtensionString, HelpFile, Resources.Setup.GetDescriptionHelpShortCut());
+        CreateShortcutFile(Program.PathToStartMenu, HelpShortcutWithExtensionString, HelpFile, SetupResources.Setup.GetDescriptionHelpShortCut());
 
         // This runs after the .lnk files are saved, because it is handed their full paths, quoted
         // so that the spaces in the names survive. Its return codes are ignored.

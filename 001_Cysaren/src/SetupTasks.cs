@@ -98,7 +98,7 @@ internal static class SetupTasks
 
             // The admin account is added to the stored admin role along with the accounts it
             // already holds, then the account row is written before the role association.
-            IRole adminRole = fb.GetRoleByName(FirebirdWrapper.BuildInRoles.Admin);
+            IRole adminRole = fb.GetRoleByName(FirebirdWrapper.BuildInRoles.Administrator);
             adminRole.AdAccounts.Add(adAccount);
             fb.InsertOrUpdateAdAccount(adAccount);
             fb.InsertOrUpdateRoleAdAccountsAssoc(adminRole);
@@ -109,8 +109,8 @@ internal static class SetupTasks
     {
         IFirebirdWrapper fb = new FirebirdWrapper();
         IList<RegisteredUser> users = UserXmlHandler.ImportAllUsers();
-        IRole userRole = fb.GetRoleByName(FirebirdWrapper.BuildInRoles.User);
-        IRole restrictedUserRole = fb.GetRoleByName(FirebirdWrapper.BuildInRoles.RestrictedUser);
+        IRole userRole = fb.GetRoleByName(FirebirdWrapper.BuildInRoles.Normal);
+        IRole restrictedUserRole = fb.GetRoleByName(FirebirdWrapper.BuildInRoles.Restricted);
         foreach (RegisteredUser user in users)
         {
             // Users that match neither a domain nor a local account are skipped and get no role.

@@ -10,12 +10,12 @@ namespace Cysaren.WebAccessMvc.Classes
             // Registry key: HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Ole
             // Editor for this key found at 'C:\Windows\dcomcnfg.exe' --> function extends the 'Distributed COM Computer Properties'
             RawSecurityDescriptor lSddl;
-            // Registry.GetValue returns null when the value is missing, in which case an empty
-            // descriptor is built.
+            // Registry.GetValue returns null when the value is missing, in which case a
+            // descriptor with an empty DACL is built.
             var lCurrentSddlObject = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Ole", "DefaultLaunchPermission", null);
             if (lCurrentSddlObject == null)
             {
-                lSddl = new RawSecurityDescriptor(string.Empty);
+                lSddl = new RawSecurityDescriptor(ControlFlags.DiscretionaryAclPresent, null, null, null, new RawAcl(RawAcl.AclRevision, 0));
             }
             else
             {

@@ -145,7 +145,7 @@ namespace Cysaren.WebAccessMvc.Models
 
         public static string cPathStoredSetupXml => Path.Combine(cPathInProgramData, "StoredSetup.xml");
 
-        public static string cPathToDatabase => Path.Combine(cPathInProgramData, "Database", "WEBACCESS.FDB");
+        public static string cPathToDatabase => Path.Combine(cPathInProgramData, "WEBACCESS.FDB");
 
         public static string cPathToErrorReportDir => Path.Combine(cPathInProgramData, "ErrorReports");
 

@@ -86,9 +86,9 @@ public static class UserXmlHandler
 			{
 				try
 				{
-					// The computer domain lookup throws when the machine is not joined to a
-					// domain; the computer name then serves as the domain for local accounts.
-					lRegisteredUser.Domain = AdHandler.ComputerDomain;
+					// The computer domain is null when the machine is not joined to a domain;
+					// the computer name then serves as the domain for local accounts.
+					lRegisteredUser.Domain = AdHandler.ComputerDomain ?? AdHandler.ComputerName;
 				}
 				catch (ActiveDirectoryObjectNotFoundException)
 				{

@@ -311,7 +311,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             IAdUser currentLogonUser = await AdHandler.FindUserInAd(user, IdentityType.SamAccountName, domain, true).ConfigureAwait(false);
             if (currentLogonUser == null)
             {
-                currentLogonUser = await AdHandler.FindUserOnLocalMachine(user, IdentityType.SamAccountName, forceLookUpInActiveDirectory: true).ConfigureAwait(false);
+                currentLogonUser = await AdHandler.FindUserOnLocalMachine(user, IdentityType.SamAccountName, pAttachGroups: true).ConfigureAwait(false);
             }
             if (currentLogonUser != null)
             {

@@ -251,7 +251,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             // Create or replace the start menu files.
             if (lArgs.Any(d => d.Equals("/CREATEORREPLACESTARTMENUFILES", StringComparison.OrdinalIgnoreCase)) == true)
             {
-                if (SetupHelper.CreateOrReplaceStartMenuFiles() == false)
+                if (SetupHelper.CreateShortcuts() == false)
                 {
                     // Do not return 0 as the installer should not continue and should indicate failure.
                     Environment.ExitCode = Classes.MsiExitCodes.cErrorInstallFailure;

@@ -75,7 +75,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
 
             // These steps run whichever answer was given, after the IIS and database removal when
             // the user chose Yes.
-            SetupHelper.ao();
+            SetupHelper.RemoveStartMenuFolder();
             DeleteGlobalOptionsFile();
             DeleteWebConfigFile();
 
