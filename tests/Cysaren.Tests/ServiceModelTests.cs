@@ -53,8 +53,30 @@ namespace Cysaren.Tests
             Assert.Contains("no endpoint URI format for the binding type System.ServiceModel.Channels.CustomBinding", lUnknown.Message);
         }
 
+        // Mono's WCF leaves a completed TransactionScope on the calling thread, which breaks later database
+        // connections on it: the call runs on a thread of its own.
         [Fact]
         public void FactoryChannelCallsAHostedServiceAndReportsClosed()
+        {
+            Exception lFailure = null;
+            var lThread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    CallHostedService();
+                }
+                catch (Exception lException)
+                {
+                    lFailure = lException;
+                }
+            });
+            lThread.Start();
+            lThread.Join();
+            if (lFailure != null)
+                throw new AggregateException(lFailure);
+        }
+
+        static void CallHostedService()
         {
             var lListener = new TcpListener(IPAddress.Loopback, 0);
             lListener.Start();

@@ -39,7 +39,7 @@ namespace Cysaren.WebAccessMvc.Attributes
                 pFilterContext.Result = new RedirectToRouteResult(new RouteValueDictionary(new {
                     action = "Index",
                     controller = "Error",
-                    newErrorMessage= Resources.Site.YouAreNotAuthorized + Resources.Site.Blank + Resources.Site.PleaseLoginWithAuthorizedUser
+                    pMessage = Resources.Site.YouAreNotAuthorized + Resources.Site.Blank + Resources.Site.PleaseLoginWithAuthorizedUser
                 }));
             }
         }

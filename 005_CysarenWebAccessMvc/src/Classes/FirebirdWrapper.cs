@@ -157,7 +157,7 @@ namespace Cysaren.WebAccessMvc.Classes
                     lFbCommand.Parameters.Add("@sid", FbDbType.VarChar);
                     lFbCommand.CommandText = "select * from AdAccounts where sid = @sid;";
                     lFbCommand.Parameters["@sid"].Value = pSid;
-                    List<RegisteredUser> lRegisteredUsers = await GetRegisteredUsersFromFromActiveDirectoryByReader(lFbCommand.ExecuteReader()).ConfigureAwait(true);
+                    List<RegisteredUser> lRegisteredUsers = await GetRegisteredUsersFromFromActiveDirectoryByReader(lFbCommand.ExecuteReader()).ConfigureAwait(false);
                     if (lRegisteredUsers.Count == 0)
                     {
                         return null;

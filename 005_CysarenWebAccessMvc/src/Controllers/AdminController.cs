@@ -52,7 +52,7 @@ namespace Cysaren.WebAccessMvc.Controllers
                 if (ex is OleServiceExpiredException)
                 {
                     Classes.DebugLog.Log("OleServiceFromSession Session does not exist. Redirect to SessionController. And refer back to Admin/Index");
-                    return RedirectToAction("CreateNewOleService", "Session", new { controller = "Admin", action = "Index" });
+                    return RedirectToAction("CreateNewOleService", "Session", new { pRedirectController = "Admin", pRedirectAction = "Index" });
                 }
 
                 if (ex is CurrentUserExpiredException)
@@ -149,9 +149,9 @@ namespace Cysaren.WebAccessMvc.Controllers
             return RedirectToAction("Index", "Error",
                 new
                 {
-                    customErrorMessage = Resources.Site.AdminPagePermissionDenied + ".",
-                    statusCode = HttpStatusCode.InternalServerError,
-                    isAjaxRequest = Request.IsAjaxRequest()
+                    pMessage = Resources.Site.AdminPagePermissionDenied + ".",
+                    pStatusCode = (int)HttpStatusCode.InternalServerError,
+                    pIsAjaxRequest = Request.IsAjaxRequest()
                 });
         }
 

@@ -51,7 +51,7 @@ namespace Cysaren.WebAccessMvc.Controllers
             // point could work.
             if (!FirebirdWrapper.DatabaseExists)
             {
-                return RedirectToAction("Index", "Error", new { Message = string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}", Resources.Site.MissingTheTheRoleConfiguration, Resources.Site.Blank, Resources.Site.PleaseRepairOrReinstallTheApplication), ShowLogonLink = true });
+                return RedirectToAction("Index", "Error", new { pMessage = string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}", Resources.Site.MissingTheTheRoleConfiguration, Resources.Site.Blank, Resources.Site.PleaseRepairOrReinstallTheApplication), ShowLogonLink = true });
             }
 
             AuthCookieData lAuthCookieData = this.GetCurrentAuthCookie();
@@ -101,7 +101,7 @@ namespace Cysaren.WebAccessMvc.Controllers
             // user not found in domain or local machine...
             if (lAdUser == null)
             {
-                return RedirectToAction("Index", "Error", new { Message = Resources.Site.LoginFailed + ".", ShowLogonLink = true });
+                return RedirectToAction("Index", "Error", new { pMessage = Resources.Site.LoginFailed + ".", ShowLogonLink = true });
             }
 
             // Group enumeration is only done when debug logging is on, so this costs nothing
@@ -141,7 +141,7 @@ namespace Cysaren.WebAccessMvc.Controllers
                 if (lAppUser.Roles.Count == 0)
                 {
                     // no role defined; user is not authorized to use WebAccess
-                    return RedirectToAction("Index", "Error", new { Message = Resources.Site.NotAuthorizedBecauseNoRole + " " + Resources.Site.PleaseContactAdmin, ShowLogonLink = true, StatusCode = HttpStatusCode.Forbidden });
+                    return RedirectToAction("Index", "Error", new { pMessage = Resources.Site.NotAuthorizedBecauseNoRole + " " + Resources.Site.PleaseContactAdmin, ShowLogonLink = true, pStatusCode = (int)HttpStatusCode.Forbidden });
                 }
                 else
                 {
@@ -173,7 +173,7 @@ namespace Cysaren.WebAccessMvc.Controllers
 
                     lMessageOleService += Resources.Site.Blank + Resources.Site.CheckInstallationStepsInOnlineManual;
 
-                    return this.RedirectToAction("Index", "Error", new { Message = lMessageOleService, ShowLogonLink = true });
+                    return this.RedirectToAction("Index", "Error", new { pMessage = lMessageOleService, ShowLogonLink = true });
                 }
 
                 DebugLog.Log("End Controllers.CreateOleSession");
@@ -202,7 +202,7 @@ namespace Cysaren.WebAccessMvc.Controllers
                 Response.StatusCode = 403;
                 // The localized text carries a placeholder filled with the configured license
                 // count.
-                return this.RedirectToAction("Index", "Error", new { Message = string.Format(CultureInfo.InvariantCulture, string.Format(CultureInfo.CurrentCulture, Resources.Site.LoginRejectedLicensesExhausted + Resources.Site.Blank + Resources.Site.PleaseContactAdmin, new AppUser().LicenseCountPlain)), ShowLogonLink = true, StatusCode = Response.StatusCode });
+                return this.RedirectToAction("Index", "Error", new { pMessage = string.Format(CultureInfo.InvariantCulture, string.Format(CultureInfo.CurrentCulture, Resources.Site.LoginRejectedLicensesExhausted + Resources.Site.Blank + Resources.Site.PleaseContactAdmin, new AppUser().LicenseCountPlain)), ShowLogonLink = true, pStatusCode = Response.StatusCode });
             }
         }
 

@@ -20,7 +20,7 @@ namespace Cysaren.WebAccessMvc.Controllers
 
             if (WebAccessConfig.Cached.LockUserController)
             {
-                return this.RedirectToAction("Index", "Error", new { Message = Resources.Site.UserControllerIsLockedMessage });
+                return this.RedirectToAction("Index", "Error", new { pMessage = Resources.Site.UserControllerIsLockedMessage });
             }
             else
             {

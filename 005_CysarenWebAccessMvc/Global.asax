@@ -1,0 +1,1 @@
+<%@ Application Inherits="Cysaren.WebAccessMvc.MvcApplication" Language="C#" %>
