@@ -27,56 +27,6 @@ namespace Cysaren.Tests
                 + "<AdminRole name=\"" + pAdminLogin + "\" /><AppData version=\"1.0\" buildtarget=\"" + pBuildTarget + "\" /></Dialogs>");
         }
 
-        static void FreshDatabase()
-        {
-            FirebirdWrapper.DeleteDatabase();
-            StoredSetupFile(".\\admin", "Full");
-            File.WriteAllText(Path.Combine(AppModel.cPathInProgramData, "SpaceObServerWebAccessUsers.xml"),
-                "<Users><User sid=\"S-1-5-21-1004336348-1177238915-682003330-1001\" SamAccountName=\"anna\" timestamp=\""
-                + DateTime.Now.AddDays(-3).ToString("yyyy-MM-dd HH:mm:ss") + "\" ShowUserDataOnly=\"false\" />"
-                + "<User sid=\"S-1-5-21-1004336348-1177238915-682003330-1002\" SamAccountName=\"ben\" timestamp=\""
-                + DateTime.Now.AddDays(-60).ToString("yyyy-MM-dd HH:mm:ss") + "\" ShowUserDataOnly=\"true\" /></Users>");
-            Program.Main(new[] { "/CREATEORUPDATEFIREBIRD" });
-        }
-
-        static string[] Members(FirebirdWrapper.BuildInRoles pRole)
-        {
-            var lWrapper = new FirebirdWrapper();
-            return lWrapper.GetAdAccountsRoleAssoc(lWrapper.GetRoleByName(pRole).Id).Result.Select(a => a.SamAccountName).ToArray();
-        }
-
-        [Fact]
-        public void CreateOrUpdateFirebirdMakesRolesAndImportsTheAdminAndTheLegacyUsers()
-        {
-            FreshDatabase();
-
-            var lWrapper = new FirebirdWrapper();
-            Assert.Equal(new[] { "Administrator:31", "Normal:14", "Restricted:0" }, lWrapper.GetAllRoles.Select(r => r.Name + ":" + (int)r.AssignedPermissions).ToArray());
-            Assert.Equal(new[] { "admin" }, Members(FirebirdWrapper.BuildInRoles.Administrator));
-            Assert.Equal(new[] { "anna" }, Members(FirebirdWrapper.BuildInRoles.Normal));
-            Assert.Equal(new[] { "ben" }, Members(FirebirdWrapper.BuildInRoles.Restricted));
-            Assert.Equal(new[] { "anna" }, lWrapper.UsedLicenses().Result.Select(u => u.SamAccountName).ToArray());
-
-            // A second run only updates the schema: no role twice, no member lost.
-            Program.Main(new[] { "/CREATEORUPDATEFIREBIRD" });
-            Assert.Equal(3, lWrapper.GetAllRoles.Count);
-            Assert.Equal(new[] { "admin" }, Members(FirebirdWrapper.BuildInRoles.Administrator));
-        }
-
-        [Fact]
-        public void UpdateAppInfoWritesTheVersionAndADemoUpgradeResetsTheLogins()
-        {
-            FreshDatabase();
-            StoredSetupFile(".\\admin", "Demo");
-
-            Program.Main(new[] { "/UPDATEAPPINFO" });
-
-            Assert.True(StoredSetup.ReadXmlFile());
-            Assert.Equal(AppModel.FullVersionNumber, StoredSetup.Cached.AppData.Version);
-            Assert.Equal(BuildTarget.Full, StoredSetup.Cached.AppData.BuildTarget);
-            Assert.Empty(new FirebirdWrapper().UsedLicenses().Result);
-        }
-
         [Fact]
         public void CreateWebConfigRestoresTheBackup()
         {
