@@ -65,26 +65,39 @@ namespace SpaceObServer
 
         #region File groups of GlobalOptions.config
 
+        static readonly object sGroupsLock = new object();
+        static List<FileGroup> sGroups = new List<FileGroup>();
+        static DateTime sGroupsRead;
+
+        /// <summary>The file-type groups, read again only when GlobalOptions.config changes (GroupOf asks per file).</summary>
         List<FileGroup> FileGroups()
         {
-            var lGroups = new List<FileGroup>();
             string lFile = Path.Combine(ExecutingFolder, "GlobalOptions.config");
-            if (!File.Exists(lFile) || new FileInfo(lFile).Length == 0)
-                return lGroups;
-            var lDocument = new XmlDocument();
-            lDocument.Load(lFile);
-            foreach (XmlElement lItem in lDocument.SelectNodes("/GlobalOptions/FileTypes/Item"))
+            var lInfo = new FileInfo(lFile);
+            if (!lInfo.Exists || lInfo.Length == 0)
+                return new List<FileGroup>();
+            lock (sGroupsLock)
             {
-                var lGroup = new FileGroup
+                if (lInfo.LastWriteTimeUtc == sGroupsRead)
+                    return sGroups;
+                var lGroups = new List<FileGroup>();
+                var lDocument = new XmlDocument();
+                lDocument.Load(lFile);
+                foreach (XmlElement lItem in lDocument.SelectNodes("/GlobalOptions/FileTypes/Item"))
                 {
-                    Caption = lItem.SelectSingleNode("Caption")?.InnerText ?? "",
-                    Description = lItem.SelectSingleNode("Description")?.InnerText ?? ""
-                };
-                foreach (XmlNode lPattern in lItem.SelectNodes("Patterns/Item"))
-                    lGroup.Patterns.Add(lPattern.InnerText);
-                lGroups.Add(lGroup);
+                    var lGroup = new FileGroup
+                    {
+                        Caption = lItem.SelectSingleNode("Caption")?.InnerText ?? "",
+                        Description = lItem.SelectSingleNode("Description")?.InnerText ?? ""
+                    };
+                    foreach (XmlNode lPattern in lItem.SelectNodes("Patterns/Item"))
+                        lGroup.Patterns.Add(lPattern.InnerText);
+                    lGroups.Add(lGroup);
+                }
+                sGroups = lGroups;
+                sGroupsRead = lInfo.LastWriteTimeUtc;
+                return lGroups;
             }
-            return lGroups;
         }
 
         string GroupOf(Node pFile)

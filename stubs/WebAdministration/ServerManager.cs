@@ -112,6 +112,20 @@ namespace Microsoft.Web.Administration
             get { return Items.Count(); }
         }
 
+        /// <summary>The element an item wraps, for removing it.</summary>
+        protected abstract XElement ElementOf(T pItem);
+
+        /// <summary>The item of that name (not case-sensitive), or null.</summary>
+        protected T Named(Func<T, string> pName, string pValue)
+        {
+            return Items.FirstOrDefault(i => string.Equals(pName(i), pValue, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public void Remove(T pItem)
+        {
+            ElementOf(pItem).Remove();
+        }
+
         public IEnumerator<T> GetEnumerator() { return Items.GetEnumerator(); }
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
@@ -128,7 +142,7 @@ namespace Microsoft.Web.Administration
 
         public Site this[string pName]
         {
-            get { return Items.FirstOrDefault(s => string.Equals(s.Name, pName, StringComparison.OrdinalIgnoreCase)); }
+            get { return Named(s => s.Name, pName); }
         }
 
         /// <summary>A new site with the next free id, its root application in the default pool and one binding.</summary>
@@ -142,9 +156,9 @@ namespace Microsoft.Web.Administration
             return new Site(lElement);
         }
 
-        public void Remove(Site pSite)
+        protected override XElement ElementOf(Site pItem)
         {
-            pSite.Element.Remove();
+            return pItem.Element;
         }
     }
 
@@ -197,7 +211,7 @@ namespace Microsoft.Web.Administration
 
         public Application this[string pPath]
         {
-            get { return Items.FirstOrDefault(a => string.Equals(a.Path, pPath, StringComparison.OrdinalIgnoreCase)); }
+            get { return Named(a => a.Path, pPath); }
         }
 
         public Application Add(string pPath, string pPhysicalPath)
@@ -207,9 +221,9 @@ namespace Microsoft.Web.Administration
             return new Application(lElement);
         }
 
-        public void Remove(Application pApplication)
+        protected override XElement ElementOf(Application pItem)
         {
-            pApplication.Element.Remove();
+            return pItem.Element;
         }
     }
 
@@ -269,6 +283,11 @@ namespace Microsoft.Web.Administration
             get { return Parent.Elements("binding").Select(e => new Binding(e)); }
         }
 
+        protected override XElement ElementOf(Binding pItem)
+        {
+            return pItem.Element;
+        }
+
         public Binding Add(string pBindingInformation, string pProtocol)
         {
             var lElement = new XElement("binding", new XAttribute("protocol", pProtocol), new XAttribute("bindingInformation", pBindingInformation));
@@ -280,21 +299,21 @@ namespace Microsoft.Web.Administration
     /// <summary>A binding; its information reads "address:port:host name".</summary>
     public class Binding
     {
-        readonly XElement mElement;
+        internal readonly XElement Element;
 
         internal Binding(XElement pElement)
         {
-            mElement = pElement;
+            Element = pElement;
         }
 
         public string Protocol
         {
-            get { return (string)mElement.Attribute("protocol"); }
+            get { return (string)Element.Attribute("protocol"); }
         }
 
         public string BindingInformation
         {
-            get { return (string)mElement.Attribute("bindingInformation"); }
+            get { return (string)Element.Attribute("bindingInformation"); }
         }
 
         string Part(int pIndex)
@@ -330,7 +349,7 @@ namespace Microsoft.Web.Administration
 
         public ApplicationPool this[string pName]
         {
-            get { return Items.FirstOrDefault(p => string.Equals(p.Name, pName, StringComparison.OrdinalIgnoreCase)); }
+            get { return Named(p => p.Name, pName); }
         }
 
         public ApplicationPool Add(string pName)
@@ -340,9 +359,9 @@ namespace Microsoft.Web.Administration
             return new ApplicationPool(lElement);
         }
 
-        public void Remove(ApplicationPool pPool)
+        protected override XElement ElementOf(ApplicationPool pItem)
         {
-            pPool.Element.Remove();
+            return pItem.Element;
         }
     }
 

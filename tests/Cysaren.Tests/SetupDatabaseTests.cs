@@ -22,8 +22,7 @@ namespace Cysaren.Tests
 
         void StoredSetup(string pBuildTarget)
         {
-            File.WriteAllText(Path.Combine(mData, "StoredSetup.xml"), "<Dialogs><ConfigIIS webSiteName=\"Default Web Site\" webSiteId=\"1\" appName=\"WebAccess\" appPool=\"SpaceObServerWebAccess\" customWebsite=\"False\" />"
-                + "<AdminRole name=\".\\admin\" /><AppData version=\"1.0\" buildtarget=\"" + pBuildTarget + "\" /></Dialogs>");
+            SetupTests.StoredSetupFile(mData, ".\\admin", pBuildTarget);
         }
 
         int Setup(string pSwitch)

@@ -19,10 +19,11 @@ namespace Cysaren.Tests
             Environment.ExitCode = 0;
         }
 
-        static void StoredSetupFile(string pAdminLogin, string pBuildTarget)
+        /// <summary>What "Configure your website" leaves in the stored setup file.</summary>
+        internal static void StoredSetupFile(string pFolder, string pAdminLogin, string pBuildTarget)
         {
-            Directory.CreateDirectory(AppModel.cPathInProgramData);
-            File.WriteAllText(AppModel.cPathStoredSetupXml,
+            Directory.CreateDirectory(pFolder);
+            File.WriteAllText(Path.Combine(pFolder, "StoredSetup.xml"),
                 "<Dialogs><ConfigIIS webSiteName=\"Default Web Site\" webSiteId=\"1\" appName=\"WebAccess\" appPool=\"" + ConfigWebSite.cAppPoolName + "\" customWebsite=\"False\" />"
                 + "<AdminRole name=\"" + pAdminLogin + "\" /><AppData version=\"1.0\" buildtarget=\"" + pBuildTarget + "\" /></Dialogs>");
         }
@@ -58,7 +59,7 @@ namespace Cysaren.Tests
                 lSite.Applications.Add("/WebAccess", "/srv/old").ApplicationPoolName = ConfigWebSite.cAppPoolName;
                 lManager.CommitChanges();
             }
-            StoredSetupFile(".\\admin", "Full");
+            StoredSetupFile(AppModel.cPathInProgramData, ".\\admin", "Full");
 
             Assert.Equal(2, ConfigWebSite.GetWebSiteIdByName("WebAccess Site"));
             Assert.Equal(0, ConfigWebSite.GetWebSiteIdByName("Other"));
