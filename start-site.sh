@@ -12,6 +12,7 @@ FCGI_PORT=${FCGI_PORT:-9001}
 mkdir -p "$RUN/eventlog" "$RUN/data"
 
 export MONO_IOMAP=all
+export MONO_THREADS_SUSPEND=coop                # Firebird embedded spins on detach when a suspend signal hits it
 export CYSAREN_DATA_ROOT=$RUN/data                 # WebAccessConfig, StoredSetup.xml, WEBACCESS.FDB, error reports, debug logs
 export SPACEOBSERVER_DATA=$RUN/sos                 # the scanning-server stand-in
 export CYSAREN_ACCOUNTS_FILE=${CYSAREN_ACCOUNTS_FILE:-$ROOT/stubs/AccountManagement/accounts.xml}
