@@ -44,6 +44,7 @@ fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:$FCGI_PORT > 
 FCGI=$!
 nginx -c "$RUN/nginx.conf" &
 NGINX=$!
-trap 'kill $NGINX $FCGI 2> /dev/null; wait 2> /dev/null' EXIT INT TERM
+# The Mono server does not always end on SIGTERM once the site has run: it gets 10 seconds, then SIGKILL.
+trap 'kill $NGINX $FCGI 2> /dev/null; for i in {1..10}; do kill -0 $FCGI 2> /dev/null && sleep 1; done; kill -9 $FCGI 2> /dev/null; wait 2> /dev/null' EXIT INT TERM
 echo "SpaceObServer Web Access: http://127.0.0.1:$PORT/Auth/Login   (Ctrl-C stops it; logs in $RUN)"
 wait

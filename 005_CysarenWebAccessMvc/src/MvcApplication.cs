@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
+using System.Text;
 using System.Runtime.InteropServices;
 using System.Web;
 using System.Web.Mvc;
@@ -156,7 +157,7 @@ namespace Cysaren.WebAccessMvc {
                     // The body may already have been read, so the stream is rewound before reading
                     // it for the report.
                     HttpContext.Current.Request.InputStream.Position = 0;
-                    using(StreamReader reader = new StreamReader(HttpContext.Current.Request.InputStream)) {
+                    using(StreamReader reader = new StreamReader(HttpContext.Current.Request.InputStream, Encoding.UTF8, true, 1024, true)) {
 						string ReadToEnd= reader.ReadToEnd();
 
 						// Bodies that contain a password field are replaced by a placeholder
@@ -243,7 +244,7 @@ namespace Cysaren.WebAccessMvc {
 
 
 		protected void Application_EndRequest() {
-			HttpContextWrapper httpContext = new HttpContextWrapper(HttpContext.Current);
+			HttpContextWrapper httpContext = new HttpContextWrapper(Context);
 
 			// Ajax requests redirected to the login page get 401 instead of 302, so scripts can
 			// detect an expired login rather than follow the redirect.

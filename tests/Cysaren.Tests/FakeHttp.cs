@@ -28,6 +28,7 @@ namespace Cysaren.Tests
         public override NameValueCollection Headers => mHeaders;
         public override NameValueCollection QueryString { get; } = new NameValueCollection();
         public override NameValueCollection Form { get; } = new NameValueCollection();
+        public override NameValueCollection ServerVariables { get; } = new NameValueCollection();
         public override string this[string pKey] => mHeaders[pKey] ?? QueryString[pKey] ?? Form[pKey];
         public override string HttpMethod => Method;
         public override string RawUrl => "/Home/Index";

@@ -67,7 +67,7 @@ namespace Cysaren.WebAccessMvc.Controllers
             DebugLog.Log(string.Format(CultureInfo.InvariantCulture, "WindowsIdentity.GetCurrent().Name: {0}", WindowsIdentity.GetCurrent().Name));
             DebugLog.Log(string.Format(CultureInfo.InvariantCulture, "Thread.CurrentPrincipal.Identity.Name: {0}", Thread.CurrentPrincipal.Identity.Name));
             DebugLog.Log(string.Format(CultureInfo.InvariantCulture, "HttpContext.User.Identity.Name: {0}", this.HttpContext.User == null || this.HttpContext.User.Identity == null ? string.Empty : this.HttpContext.User.Identity.Name));
-            DebugLog.Log(string.Format(CultureInfo.InvariantCulture, "Request.LogonUserIdentity.Name: {0}", this.Request.LogonUserIdentity == null ? string.Empty : this.Request.LogonUserIdentity.Name));
+            DebugLog.Log(string.Format(CultureInfo.InvariantCulture, "Request.LogonUserIdentity.Name: {0}", this.Request.ServerVariables["LOGON_USER"]));
 
             DebugLog.Log("SessionController Register User");
 

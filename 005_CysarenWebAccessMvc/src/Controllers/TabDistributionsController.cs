@@ -38,9 +38,7 @@ namespace Cysaren.WebAccessMvc.Controllers
       lOleService.ThreeD = pThreeD;
       lOleService.ChartType = lChartType;
       lOleService.DistributionType = lChartType;
-      // The file name is built from the raw pChartType string, not the parsed value, so it keeps
-      // the caller's original text.
-      var lPaths = FileService.GenerateFileName(lOleService, lCurrentUser.SamAccountName, pChartType.ToString(CultureInfo.InvariantCulture), pSuffix);
+      var lPaths = FileService.GenerateFileName(lOleService, lCurrentUser.SamAccountName, lChartType.ToString(), pSuffix);
       var lResponse = new ResponseImageData();
       lOleService.GenerateImage(lPaths.FilePath, lChartType, pPathId);
       lResponse.WebName = lPaths.WebPath;

@@ -84,9 +84,7 @@ namespace Cysaren.WebAccessMvc.Controllers
             lOleService.ChartHistoryEqualizeSeries = pChartHistoryEqualizeSeries;
             lOleService.HistoryGrid = pHistoryGrid;
 
-            // pChartType is used here as passed, not the parsed value, so a null value throws at
-            // this point.
-            FileServicePaths lFileServicePaths = FileService.GenerateFileName(lOleService, lCurrentUser.SamAccountName, pChartType.ToString(CultureInfo.InvariantCulture), pSuffix, null);
+            FileServicePaths lFileServicePaths = FileService.GenerateFileName(lOleService, lCurrentUser.SamAccountName, lChartType.ToString(), pSuffix, null);
 
             var lImageData = new ResponseImageData();
 

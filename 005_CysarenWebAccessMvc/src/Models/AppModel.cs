@@ -184,6 +184,8 @@ namespace Cysaren.WebAccessMvc.Models
         /// <summary>The URL under which the generated files are served.</summary>
         public static string RelativeFilePath => "Temp/Files";
 
+        public static string RelativeImagePath => "Temp/Images";
+
         public static string DebugLogFileName(string pSuffix)
         {
             return string.Format(CultureInfo.InvariantCulture, "DebugLog{0}_{1:yyyy-MM-dd}_{2}.log", pSuffix, DateTime.Now, Process.GetCurrentProcess().Id);

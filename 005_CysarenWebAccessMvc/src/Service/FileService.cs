@@ -77,7 +77,7 @@ public static class FileService
 		var prefixedPath = (isImage ? AppModel.ImagePath : AppModel.FilePath) + "\\" + pSamAccountName + "\\";
 
 		pathBuilder.Append(prefixedPath);
-		webPathBuilder.Append(AppModel.RelativeFilePath + "/" + pSamAccountName + "/");
+		webPathBuilder.Append((isImage ? AppModel.RelativeImagePath : AppModel.RelativeFilePath) + "/" + pSamAccountName + "/");
 
 		//// Don't change sorting of hashing vars
 		hashedNameBuilder.Append(pOleService.PathId);
