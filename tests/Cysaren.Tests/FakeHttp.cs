@@ -41,6 +41,7 @@ namespace Cysaren.Tests
         readonly HttpCookieCollection mCookies = new HttpCookieCollection();
         public override HttpCookieCollection Cookies => mCookies;
         public override int StatusCode { get; set; } = 200;
+        public override string StatusDescription { get; set; }
         public override bool IsClientConnected => true;
     }
 

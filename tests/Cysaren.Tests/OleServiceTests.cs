@@ -19,7 +19,7 @@ namespace Cysaren.Tests
         }
 
         // A folder tree of known sizes, scanned through the scanning server as its own GUI would add a root.
-        static string ScannedFolder(string pName)
+        internal static string ScannedFolder(string pName)
         {
             string lFolder = TestEnvironment.NewFolder(pName);
             Directory.CreateDirectory(Path.Combine(lFolder, "big"));
@@ -34,7 +34,7 @@ namespace Cysaren.Tests
             return lFolder;
         }
 
-        static Scan ScanOf(OleService pOleService, string pFolder)
+        internal static Scan ScanOf(OleService pOleService, string pFolder)
         {
             for (int i = 0; i < pOleService.RootCount; i++)
             {
@@ -45,7 +45,7 @@ namespace Cysaren.Tests
             return null;
         }
 
-        static InfoType Info(InfoTypes.Details pDetail) => new InfoType(pDetail.ToString(), null, false, (sbyte)pDetail);
+        internal static InfoType Info(InfoTypes.Details pDetail) => new InfoType(pDetail.ToString(), null, false, (sbyte)pDetail);
 
         [Fact]
         public void TreeShowsTheRootAndItsChildrenLargestFirst()

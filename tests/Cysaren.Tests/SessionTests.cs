@@ -21,6 +21,11 @@ namespace Cysaren.Tests
 
         public SessionTests()
         {
+            Database();
+        }
+
+        internal static void Database()
+        {
             TestEnvironment.Init();
             if (FirebirdWrapper.DatabaseExists)
                 return;
@@ -64,7 +69,7 @@ namespace Cysaren.Tests
             lWrapper.UpdateLastLoginBySids(new List<string> { cBen }, DateTime.Now.AddDays(-2));
         }
 
-        static async Task<Tuple<ActionResult, FakeContext>> SignIn(string pName)
+        internal static async Task<Tuple<ActionResult, FakeContext>> SignIn(string pName)
         {
             var lContext = new FakeContext();
             lContext.Request.Cookies.Add(AuthModel.CreateAuthCookie(pName, AdHandler.ComputerName, true, false));
