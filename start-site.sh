@@ -19,6 +19,8 @@ export CYSAREN_ACCOUNTS_FILE=${CYSAREN_ACCOUNTS_FILE:-$ROOT/stubs/AccountManagem
 export INETSRV_CONFIG=$RUN/applicationHost.config  # the IIS stand-in
 export MONO_REGISTRY_PATH=$RUN/registry
 export MONO_EVENTLOG_TYPE=local:$RUN/eventlog
+export CYSAREN_BUGREPORT_URL=http://127.0.0.1:${BUGREPORT_PORT:-8025}/bugrepmailer.php   # error reports and debug logs go to
+export CYSAREN_SMTP=127.0.0.1:${SMTP_PORT:-2525}                                          # stubs/BugReportReceiver
 
 [ "${SKIP_BUILD:-}" = 1 ] || dotnet build Cysaren.slnx -nologo -v q
 
@@ -40,11 +42,13 @@ for SWITCH in /REGISTEROLE /CREATEORUPDATEFIREBIRD /CREATEGLOBALOPTIONS; do
 done
 
 sed -e "s|@RUN@|$RUN|g" -e "s|@SITE@|$SITE|g" -e "s|@PORT@|$PORT|g" -e "s|@FCGI_PORT@|$FCGI_PORT|g" nginx.conf > "$RUN/nginx.conf"
+python3 stubs/BugReportReceiver/receiver.py "$RUN/received" ${BUGREPORT_PORT:-8025} ${SMTP_PORT:-2525} > "$RUN/receiver.log" 2>&1 &
+RECEIVER=$!
 fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
 FCGI=$!
 nginx -c "$RUN/nginx.conf" &
 NGINX=$!
 # The Mono server does not always end on SIGTERM once the site has run: it gets 10 seconds, then SIGKILL.
-trap 'kill $NGINX $FCGI 2> /dev/null; for i in {1..10}; do kill -0 $FCGI 2> /dev/null && sleep 1; done; kill -9 $FCGI 2> /dev/null; wait 2> /dev/null' EXIT INT TERM
-echo "SpaceObServer Web Access: http://127.0.0.1:$PORT/Auth/Login   (Ctrl-C stops it; logs in $RUN)"
+trap 'kill $NGINX $FCGI $RECEIVER 2> /dev/null; for i in {1..10}; do kill -0 $FCGI 2> /dev/null && sleep 1; done; kill -9 $FCGI 2> /dev/null; wait 2> /dev/null' EXIT INT TERM
+echo "SpaceObServer Web Access: http://127.0.0.1:$PORT/Auth/Login   (Ctrl-C stops it; logs in $RUN, sent reports in $RUN/received)"
 wait

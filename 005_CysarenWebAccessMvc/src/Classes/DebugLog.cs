@@ -59,7 +59,7 @@ namespace Cysaren.WebAccessMvc.Classes
                 { "HtmlMail", "1" }
             };
 
-            var httpForm = new HttpForm(new Uri("https://bugreport.vendor.example/bugrepmailer.php"));
+            var httpForm = new HttpForm(AppModel.BugReportUrl);
             foreach (var item in httpClientData)
             {
                 httpForm.SetValue(item.Key, item.Value);

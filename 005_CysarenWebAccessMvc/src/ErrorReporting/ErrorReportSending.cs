@@ -13,6 +13,7 @@ using System.Net.Mime;
 using Cysaren.ExtensionMethods;
 using Cysaren.IO;
 using Cysaren.Logging;
+using Cysaren.WebAccessMvc.Models;
 using Attachment = System.Net.Mail.Attachment;
 
 namespace Cysaren.WebAccessMvc.ErrorReporting
@@ -207,7 +208,7 @@ namespace Cysaren.WebAccessMvc.ErrorReporting
             
             // Task.Run moves the async post off the caller's context, so blocking on Result does
             // not wait on a context the continuation needs.
-            HttpResponseMessage response = Task.Run( () => HttpPost(new Uri("https://bugreport.vendor.example/bugrepmailer.php"), postParams, pZipFile.FilePath)).Result;
+            HttpResponseMessage response = Task.Run( () => HttpPost(AppModel.BugReportUrl, postParams, pZipFile.FilePath)).Result;
 
             if (!response.IsSuccessStatusCode)
             {
@@ -234,8 +235,8 @@ namespace Cysaren.WebAccessMvc.ErrorReporting
 
                 using (SmtpClient smtpClient = new SmtpClient())
                 {
-                    smtpClient.Host = "mail.vendor.example";
-                    smtpClient.Port = 25;
+                    smtpClient.Host = AppModel.BugReportSmtpServer.Split(':')[0];
+                    smtpClient.Port = AppModel.BugReportSmtpServer.Contains(":") ? int.Parse(AppModel.BugReportSmtpServer.Split(':')[1], CultureInfo.InvariantCulture) : 25;
                     smtpClient.Send(mail);
                 }
             }

@@ -156,6 +156,12 @@ namespace Cysaren.WebAccessMvc.Models
 
         public static string UsersTempPathToAppFormatted => DebugLogDir;
 
+        /// <summary>Where error reports and debug logs are posted: setting CYSAREN_BUGREPORT_URL, else the maker's receiver.</summary>
+        public static Uri BugReportUrl => new Uri(Environment.GetEnvironmentVariable("CYSAREN_BUGREPORT_URL") ?? "https://bugreport.vendor.example/bugrepmailer.php");
+
+        /// <summary>The SMTP server error reports fall back to: setting CYSAREN_SMTP ("host" or "host:port"), else the maker's.</summary>
+        public static string BugReportSmtpServer => Environment.GetEnvironmentVariable("CYSAREN_SMTP") ?? "mail.vendor.example:25";
+
         /// <summary>
         /// The Firebird client library: setting CYSAREN_FBCLIENT, else the embedded fbclient.dll shipped for this
         /// process's bitness on Windows, else the system's libfbclient.so.2.
