@@ -98,8 +98,10 @@ internal class DismFeature
       DismFeature.outputLines.Clear();
       process.BeginOutputReadLine();
       // The wait is capped at two minutes; if dism is still running, reading ExitCode throws
-      // InvalidOperationException, which the catch below does not handle.
-      process.WaitForExit(120000);
+      // InvalidOperationException, which the catch below does not handle. Once it has ended, the
+      // wait without a limit lets the asynchronous reader deliver the last lines.
+      if (process.WaitForExit(120000))
+        process.WaitForExit();
       try
       {
         if (process.ExitCode == 11)
