@@ -30,7 +30,7 @@ if [ ! -f "$DATA/StoredSetup.xml" ]; then
   mkdir -p "$DATA"
   cat > "$DATA/StoredSetup.xml" <<XML
 <Dialogs>
-  <ConfigIIS installDir="$SITE" customWebsite="True" webSiteName="SpaceObServer Web Access" webSiteId="2" appName="" address="127.0.0.1" port="$PORT" hostName="" appPool="SpaceObServerWebAccess" />
+  <ConfigIIS installDir="$SITE" customWebsite="True" webSiteName="SpaceObServer Web Access" webSiteId="2" appName="" address="127.0.0.1" port="$PORT" hostName="" appPool="SpaceObServerWebAccess"><Protocol>http</Protocol></ConfigIIS>
   <AdminRole name="${WEBACCESS_ADMIN:-.\\admin}" />
   <AppData buildtarget="Full" />
 </Dialogs>
