@@ -32,6 +32,7 @@ if [ ! -f "$DATA/StoredSetup.xml" ]; then
 <Dialogs>
   <ConfigIIS installDir="$SITE" customWebsite="True" webSiteName="SpaceObServer Web Access" webSiteId="2" appName="" address="127.0.0.1" port="$PORT" hostName="" appPool="SpaceObServerWebAccess"><Protocol>http</Protocol></ConfigIIS>
   <AdminRole name="${WEBACCESS_ADMIN:-.\\admin}" />
+  <UninstallIIS keepSettings="False" />
   <AppData buildtarget="Full" />
 </Dialogs>
 XML
