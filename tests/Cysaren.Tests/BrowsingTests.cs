@@ -71,6 +71,10 @@ namespace Cysaren.Tests
             var lRest = (IList<FolderData>)((JsonResult)lTree.GetFurtherSubfolders(lFirst[1].Id, FolderDataBase.ItemTypes.Folder, 2, true, false)).Data;
             Assert.Equal(new object[] { "small.txt" }, lRest.Select(c => c.Name.Value));
 
+            var lInfo = (FolderData)((JsonResult)lTree.GetInfoTypesByRootFolderId(lRoot.Id, new List<InfoType> { OleServiceTests.Info(InfoTypes.Details.Files) })).Data;
+            Assert.Equal(4, lInfo.Files.PlainValue);
+            Assert.True((bool)((JsonResult)lTree.ReloadRoots()).Data);
+
             lTree.SetCheckState(lFirst[0].Id, false);
             Assert.NotEqual(lFirst[0].CheckState, lChildren()[0].CheckState);
             lTree.SetSizeUnit((int)AppModel.SizeUnit.Kilobytes);
@@ -100,6 +104,28 @@ namespace Cysaren.Tests
             Assert.Equal(new[] { "one.bin", "two.bin", "middle.txt", "small.txt" }, TopFiles());
             List<TableDataRow> lExtensions = Json<List<TableDataRow>>(Controller<TabExtensionsController>().GetTableDataRows(Rows(AppModel.ListTypes.ExtensionsList, InfoTypes.Details.Name)));
             Assert.Equal(new object[] { ".bin", ".txt" }, lExtensions.Select(r => r.Columns[0].Value));
+            List<TableDataRow> lUsers = Json<List<TableDataRow>>(Controller<TabUsersController>().GetTableDataRows(Rows(AppModel.ListTypes.UsersList, InfoTypes.Details.Name, InfoTypes.Details.Size)));
+            Assert.Equal(new object[] { Environment.UserName }, lUsers.Select(r => r.Columns[0].Value));
+            Assert.Equal(new object[] { 4600L }, lUsers.Select(r => r.Columns[1].PlainValue));
+        }
+
+        [Fact]
+        public async Task ARestrictedUserSeesOnlyTheFilesItOwns()
+        {
+            var lWrapper = new FirebirdWrapper();
+            Role lRestricted = lWrapper.GetRoleByName(FirebirdWrapper.BuildInRoles.Restricted);
+            lRestricted.AdAccounts.Add(new AdAccount { Sid = "S-1-5-21-1004336348-1177238915-682003330-1002" });
+            lWrapper.InsertOrUpdateRoleAdAccountsAssoc(lRestricted);
+            try
+            {
+                await SignIn("ben");
+                Assert.Empty(TopFiles());
+            }
+            finally
+            {
+                lRestricted.AdAccounts.Clear();
+                lWrapper.InsertOrUpdateRoleAdAccountsAssoc(lRestricted);
+            }
         }
 
         [Fact]
