@@ -19,7 +19,7 @@ export CYSAREN_ACCOUNTS_FILE=${CYSAREN_ACCOUNTS_FILE:-$ROOT/stubs/AccountManagem
 export INETSRV_CONFIG=$RUN/applicationHost.config  # the IIS stand-in
 export MONO_REGISTRY_PATH=$RUN/registry
 export MONO_EVENTLOG_TYPE=local:$RUN/eventlog
-export CYSAREN_BUGREPORT_URL=http://127.0.0.1:${BUGREPORT_PORT:-8025}/bugrepmailer.php   # error reports and debug logs go to
+export CYSAREN_BUGREPORT_URL=${CYSAREN_BUGREPORT_URL:-http://127.0.0.1:${BUGREPORT_PORT:-8025}/bugrepmailer.php}   # error reports and debug logs go to
 export CYSAREN_SMTP=127.0.0.1:${SMTP_PORT:-2525}                                          # stubs/BugReportReceiver
 
 [ "${SKIP_BUILD:-}" = 1 ] || dotnet build Cysaren.slnx -nologo -v q
