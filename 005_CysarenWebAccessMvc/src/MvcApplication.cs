@@ -244,7 +244,7 @@ namespace Cysaren.WebAccessMvc {
 
 
 		protected void Application_EndRequest() {
-			HttpContextWrapper httpContext = new HttpContextWrapper(Context);
+			HttpContextWrapper httpContext = new HttpContextWrapper(HttpContext.Current);
 
 			// Ajax requests redirected to the login page get 401 instead of 302, so scripts can
 			// detect an expired login rather than follow the redirect.
