@@ -235,8 +235,9 @@ namespace Cysaren.WebAccessMvc.ErrorReporting
 
                 using (SmtpClient smtpClient = new SmtpClient())
                 {
-                    smtpClient.Host = AppModel.BugReportSmtpServer.Split(':')[0];
-                    smtpClient.Port = AppModel.BugReportSmtpServer.Contains(":") ? int.Parse(AppModel.BugReportSmtpServer.Split(':')[1], CultureInfo.InvariantCulture) : 25;
+                    string[] lServer = AppModel.BugReportSmtpServer.Split(':');
+                    smtpClient.Host = lServer[0];
+                    smtpClient.Port = lServer.Length > 1 ? int.Parse(lServer[1], CultureInfo.InvariantCulture) : 25;
                     smtpClient.Send(mail);
                 }
             }
