@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -119,7 +118,7 @@ namespace Cysaren.Tests
         // The bug-report receiver of stubs/, on free ports, with the site's setting pointed at it.
         static IDisposable Receiver(string pFolder)
         {
-            int lHttp = FreePort(), lSmtp = FreePort();
+            int lHttp = TestEnvironment.FreePort(), lSmtp = TestEnvironment.FreePort();
             string lScript = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "BugReportReceiver", "receiver.py");
             Process lProcess = Process.Start(new ProcessStartInfo("python3", "\"" + lScript + "\" \"" + pFolder + "\" " + lHttp + " " + lSmtp) { UseShellExecute = false });
             Environment.SetEnvironmentVariable("CYSAREN_BUGREPORT_URL", "http://127.0.0.1:" + lHttp + "/bugrepmailer.php");
@@ -133,15 +132,6 @@ namespace Cysaren.Tests
             readonly Process mProcess;
             public Stop(Process pProcess) { mProcess = pProcess; }
             public void Dispose() { mProcess.Kill(); mProcess.Dispose(); }
-        }
-
-        static int FreePort()
-        {
-            var lListener = new TcpListener(IPAddress.Loopback, 0);
-            lListener.Start();
-            int lPort = ((IPEndPoint)lListener.LocalEndpoint).Port;
-            lListener.Stop();
-            return lPort;
         }
 
         static bool Listening(int pPort)

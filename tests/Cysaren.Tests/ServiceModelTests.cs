@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using Cysaren.ServiceModel;
@@ -78,10 +76,7 @@ namespace Cysaren.Tests
 
         static void CallHostedService()
         {
-            var lListener = new TcpListener(IPAddress.Loopback, 0);
-            lListener.Start();
-            int lPort = ((IPEndPoint)lListener.LocalEndpoint).Port;
-            lListener.Stop();
+            int lPort = TestEnvironment.FreePort();
 
             var lBinding = new NetTcpBinding(SecurityMode.None);
             var lHost = new ServiceHost(typeof(Greeter));

@@ -24,6 +24,16 @@ namespace Cysaren.Tests
 
         public static void Init() { }
 
+        // A port nothing listens on at the moment.
+        public static int FreePort()
+        {
+            var lListener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            lListener.Start();
+            int lPort = ((System.Net.IPEndPoint)lListener.LocalEndpoint).Port;
+            lListener.Stop();
+            return lPort;
+        }
+
         public static string NewFolder(string pName)
         {
             string lFolder = Path.Combine(Root, pName);
