@@ -32,7 +32,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
 
         private const string cAppPoolPrefix = "IIS AppPool\\";
 
-        /// <summary>What IIS allows in no site name.</summary>
+        /// <summary>The characters IIS refuses in a site name.</summary>
         private const string cInvalidSiteNameCharacters = "\\/?;:@&=+$,|\"<>*";
 
         /// <summary>The binding address for all addresses of the machine ("All unassigned").</summary>
