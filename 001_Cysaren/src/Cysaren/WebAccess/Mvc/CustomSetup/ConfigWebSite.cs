@@ -299,14 +299,20 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             StoredSetup.SaveXml();
         }
 
-        /// <summary>The account the stored setup's application pool runs as.</summary>
-        public static string AppPoolUser
+        /// <summary>The cached stored setup's application pool, else the setup's own.</summary>
+        public static string AppPool
         {
             get
             {
                 string lPool = StoredSetup.Cached?.ConfigIIS?.AppPool;
-                return cAppPoolPrefix + (string.IsNullOrEmpty(lPool) ? cAppPoolName : lPool);
+                return string.IsNullOrEmpty(lPool) ? cAppPoolName : lPool;
             }
+        }
+
+        /// <summary>The account the stored setup's application pool runs as.</summary>
+        public static string AppPoolUser
+        {
+            get { return cAppPoolPrefix + AppPool; }
         }
 
         /// <summary>The installation folder: the parent of the bin folder this program runs from.</summary>
@@ -418,7 +424,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
         /// <summary>Recycles the pool of the stored setup, so the web application starts anew (e.g. with a new key).</summary>
         public static void RecycleAppPool()
         {
-            string lPool = StoredSetup.ReadXmlFile() && !string.IsNullOrEmpty(StoredSetup.Cached.ConfigIIS?.AppPool) ? StoredSetup.Cached.ConfigIIS.AppPool : cAppPoolName;
+            string lPool = StoredSetup.ReadXmlFile() ? AppPool : cAppPoolName;
             try
             {
                 EventLogger.Write(Setup.GetRecyclingAppPool() + " " + lPool, EventLogEntryType.Information);

@@ -40,7 +40,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
         {
             try
             {
-                ConfigWebSite.EnsureAppPoolIdentity(textAccount.Text.Substring(textAccount.Text.IndexOf('\\') + 1), ProcessModelIdentityType.ApplicationPoolIdentity);
+                ConfigWebSite.EnsureAppPoolIdentity(ConfigWebSite.AppPool, ProcessModelIdentityType.ApplicationPoolIdentity);
                 Close();
             }
             catch (Exception lException)
