@@ -116,13 +116,15 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
 
         private void BttnNext_Click(object pSender, EventArgs pArgs)
         {
+            // The settings keep no address for "*", the binding does.
+            string lAddress = comboIpAddress.Text.Trim();
             var lConfig = new ConfigIis
             {
                 CustomWebsite = radioCustomWebsite.Checked,
                 WebSiteName = (radioCustomWebsite.Checked ? textWebSiteName.Text : (string)comboWebSites.SelectedItem)?.Trim(),
                 AppName = radioCustomWebsite.Checked ? string.Empty : textAppName.Text.Trim().Trim('/'),
                 Protocol = (string)comboProtocol.SelectedItem,
-                Address = comboIpAddress.Text.Trim(),
+                Address = lAddress,
                 Port = textPort.Text.Trim(),
                 HostName = textHostName.Text.Trim()
             };
@@ -130,7 +132,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             try
             {
                 CheckHostName(lConfig.HostName);
-                string lBindingInformation = CheckBinding(lConfig.WebSiteName, comboIpAddress.Text.Trim(), lConfig.Port, lConfig.HostName);
+                string lBindingInformation = CheckBinding(lConfig.WebSiteName, lAddress, lConfig.Port, lConfig.HostName);
                 if (lConfig.CustomWebsite)
                 {
                     CheckNewSiteName(lConfig.WebSiteName);
