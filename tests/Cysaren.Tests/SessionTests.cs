@@ -24,11 +24,18 @@ namespace Cysaren.Tests
             Database();
         }
 
+        // Embedded Firebird shuts the database down when its last attachment detaches; an attach that meets that shutdown
+        // fails or leaves the engine spinning in its detach. One attachment held for the whole run keeps the database open.
+        static FbConnection sHeld;
+
         internal static void Database()
         {
             TestEnvironment.Init();
             if (FirebirdWrapper.DatabaseExists)
+            {
+                Hold();
                 return;
+            }
             using (var lConnection = new FbConnection(new FirebirdWrapper().Connectionstring))
             {
                 FirebirdWrapper.CreateDatabase(lConnection);
@@ -47,6 +54,15 @@ namespace Cysaren.Tests
             lNormal.AdAccounts.Add(new AdAccount { Sid = cAnna });
             lWrapper.InsertOrUpdateRoleAdAccountsAssoc(lNormal);
             lWrapper.UpdateLastLoginBySids(new List<string> { cAnna, cBen }, DateTime.Now.AddDays(-2));
+            Hold();
+        }
+
+        static void Hold()
+        {
+            if (sHeld != null)
+                return;
+            sHeld = new FbConnection(new FirebirdWrapper().Connectionstring);
+            sHeld.Open();
         }
 
         [Fact]
