@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 
 namespace SpaceObServer
@@ -53,12 +54,27 @@ namespace SpaceObServer
                         ScanStore.ConnectionString = lValue.Trim();
                     Console.WriteLine(ScanStore.ConnectionString);
                     return 0;
+                case "/SCAN":
+                    // What the scanning server's own program does to add a root: scans the folder to its end.
+                    if (pArgs.Length < 2 || !ScanStore.StartScan(pArgs[1], null))
+                    {
+                        Console.Error.WriteLine("/SCAN needs an existing folder.");
+                        return 1;
+                    }
+                    Root lRoot;
+                    lock (ScanStore.Sync)
+                        lRoot = ScanStore.Roots.First(r => r.Path == ScanStore.Normalize(pArgs[1]));
+                    while (lRoot.State != "FINISHED")
+                        Thread.Sleep(100);
+                    lock (ScanStore.Sync)
+                        Console.WriteLine("Root {0}: {1}", ScanStore.Roots.IndexOf(lRoot), lRoot.Path);
+                    return 0;
                 case "/REGISTER":
                 case "/CHANGEKEYDIALOG":
                     Console.Error.WriteLine("No licence key can be entered here: this is the scanning-server stand-in.");
                     return 1;
                 default:
-                    Console.WriteLine("SpaceObServer stand-in {0}. Switches: /regserver, /unregserver, /SAVESETTINGS /NOGUI, /CONNECTIONSTRING [value], /Register, /CHANGEKEYDIALOG",
+                    Console.WriteLine("SpaceObServer stand-in {0}. Switches: /regserver, /unregserver, /SAVESETTINGS /NOGUI, /CONNECTIONSTRING [value], /SCAN <folder>, /Register, /CHANGEKEYDIALOG",
                         typeof(Program).Assembly.GetName().Version.ToString(2));
                     return lSwitch.Length == 0 ? 0 : 1;
             }

@@ -54,10 +54,31 @@ namespace Cysaren.Tests
             Assert.True(lData.IsLocalAccount);
         }
 
+        // Made first in a new application domain, as in a freshly started site: before the forms settings are read,
+        // their timeout is zero and the ticket would expire at once.
         [Fact]
-        public void SessionAuthCookieHasNoExpiry()
+        public void TheFirstSessionAuthCookieHasNoExpiryAndAValidTicket()
         {
-            Assert.Equal(DateTime.MinValue, AuthModel.CreateAuthCookie("anna", "HOST", true, false).Expires);
+            AppDomain lDomain = AppDomain.CreateDomain("site", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                lDomain.DoCallBack(CreateFirstSessionCookie);
+                Assert.Equal(DateTime.MinValue, (DateTime)lDomain.GetData("expires"));
+                Assert.True((DateTime)lDomain.GetData("ticket") > DateTime.Now.AddMinutes(1));
+            }
+            finally
+            {
+                AppDomain.Unload(lDomain);
+            }
+        }
+
+        static void CreateFirstSessionCookie()
+        {
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", TestEnvironment.Root + Path.DirectorySeparatorChar);
+            HttpCookie lCookie = AuthModel.CreateAuthCookie("anna", "HOST", true, false);
+            AppDomain.CurrentDomain.SetData("expires", lCookie.Expires);
+            AppDomain.CurrentDomain.SetData("ticket", FormsAuthentication.Decrypt(lCookie.Value).Expiration);
         }
 
         [Fact]

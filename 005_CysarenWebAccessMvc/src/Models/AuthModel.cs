@@ -47,6 +47,8 @@ namespace Cysaren.WebAccessMvc.Models
         /// </summary>
         public static HttpCookie CreateAuthCookie(string pSamAccountName, string pDomain, bool pIsLocal, bool pRememberMe)
         {
+            // Reads the forms settings of Web.config; before that, Mono's FormsAuthentication.Timeout is zero.
+            FormsAuthentication.Initialize();
             string lUserData = new JavaScriptSerializer().Serialize(new AuthCookieData(pSamAccountName, pDomain, pIsLocal));
             DateTime lExpiration = DateTime.Now.AddMinutes(pRememberMe ? WebAccessConfig.Cached.AuthCookieTimeout : FormsAuthentication.Timeout.TotalMinutes);
             var lTicket = new FormsAuthenticationTicket(1, pDomain + "\\" + pSamAccountName, DateTime.Now, lExpiration, pRememberMe, lUserData, FormsAuthentication.FormsCookiePath);
