@@ -17,7 +17,7 @@ static class Program
     {
         if (pArgs.Length < 2 || !pArgs[0].Equals("delete", StringComparison.OrdinalIgnoreCase))
         {
-            Console.Error.WriteLine("Usage: appcmd delete apppool /apppool.name:<pool> | app /app.name:<site>/<app> | site /site.name:<site>");
+            Console.WriteLine("Usage: appcmd delete apppool /apppool.name:<pool> | app /app.name:<site>/<app> | site /site.name:<site>");
             return 1;
         }
         using (var lManager = new ServerManager())
@@ -49,7 +49,7 @@ static class Program
             }
             else
             {
-                Console.Error.WriteLine("ERROR ( message:Unknown object type {0}. )", pArgs[1]);
+                Console.WriteLine("ERROR ( message:Unknown object type {0}. )", pArgs[1]);
                 return 1;
             }
             lManager.CommitChanges();
@@ -60,7 +60,7 @@ static class Program
 
     static int NotFound(string pType, string pName)
     {
-        Console.Error.WriteLine("ERROR ( message:Cannot find {0} object with identifier \"{1}\". )", pType, pName);
+        Console.WriteLine("ERROR ( message:Cannot find {0} object with identifier \"{1}\". )", pType, pName);
         return cNotFound;
     }
 }
