@@ -60,6 +60,10 @@ namespace Cysaren.Tests
         public void TheFirstSessionAuthCookieHasNoExpiryAndAValidTicket()
         {
             AppDomain lDomain = AppDomain.CreateDomain("site", null, AppDomain.CurrentDomain.SetupInformation);
+            // The host's application folder as TestEnvironment set it; TestEnvironment itself must not start again in there,
+            // since it would point the process's settings at a new folder.
+            foreach (string lName in new[] { ".appVPath", ".appPath" })
+                lDomain.SetData(lName, AppDomain.CurrentDomain.GetData(lName));
             try
             {
                 lDomain.DoCallBack(CreateFirstSessionCookie);
@@ -74,8 +78,6 @@ namespace Cysaren.Tests
 
         static void CreateFirstSessionCookie()
         {
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", TestEnvironment.Root + Path.DirectorySeparatorChar);
             HttpCookie lCookie = AuthModel.CreateAuthCookie("anna", "HOST", true, false);
             AppDomain.CurrentDomain.SetData("expires", lCookie.Expires);
             AppDomain.CurrentDomain.SetData("ticket", FormsAuthentication.Decrypt(lCookie.Value).Expiration);
