@@ -162,7 +162,7 @@ namespace Cysaren.WebAccessMvc {
 
 						// Bodies that contain a password field are replaced by a placeholder
 						// rather than logged.
-						if (ReadToEnd.IndexOf("Password=", StringComparison.OrdinalIgnoreCase) >= 0) {
+						if (ReadToEnd.IndexOf("Password", StringComparison.OrdinalIgnoreCase) >= 0) {
 							ReadToEnd = global::Resources.Site.CannotShowParametersBecauseOfPassword;
 						}
 

@@ -82,9 +82,20 @@ namespace Cysaren.Tests
             var lHolders = Data<IEnumerable<RegisteredUser>>(await lAdmin.LicensesGetAccountList()).Select(u => u.SamAccountName).OrderBy(n => n);
             Assert.Equal(new[] { "admin", "anna", "ben" }, lHolders);
 
-            // anna's role has no admin permission.
+            // anna's role has no admin permission: she may neither list roles nor delete ben's licence record, whose
+            // 30 days have run out.
             var lRefused = (RedirectToRouteResult)(await Admin("anna")).TabPermissionsGetAllRoles();
             Assert.Equal("Error", lRefused.RouteValues["controller"]);
+            mWrapper.UpdateLastLoginBySids(new List<string> { cBen }, DateTime.Now.AddDays(-31));
+            try
+            {
+                Assert.IsType<RedirectToRouteResult>(await (await Admin("anna")).DeleteAdAccount(new AdAccount { Sid = cBen, Domain = AdHandler.ComputerName }));
+            }
+            finally
+            {
+                mWrapper.UpdateLastLoginBySids(new List<string> { cBen }, DateTime.Now.AddDays(-2));
+            }
+            Assert.Contains("ben", (await mWrapper.UsedLicenses()).Select(u => u.SamAccountName));
         }
 
         [Fact]

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.DirectoryServices.AccountManagement;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Cysaren.WebAccessMvc.Classes;
 using Cysaren.WebAccessMvc.Interfaces;
@@ -70,6 +74,36 @@ namespace Cysaren.Tests
             lUser.ResolvePermissions(new RolesBySid());
             Assert.Empty(lUser.Roles);
             Assert.Equal(PermissionsEnum.None, lUser.Permissions);
+        }
+
+        // A domain user, looked up with its groups as Session/CreateNewOleService does: the NetBIOS name is the first
+        // "DC=" part of the distinguished name, also when the user's own name holds the letters DC.
+        [Fact]
+        public async Task ADomainUserGetsItsDomainsNetBiosNameAndGroups()
+        {
+            TestEnvironment.Init();
+            string lFile = Path.Combine(TestEnvironment.NewFolder("domain"), "accounts.xml");
+            File.WriteAllText(lFile, "<Accounts><Machine /><Domain name=\"corp.example\"><Group name=\"Storage\" sid=\"S-1-5-21-7-8-9-1010\" />"
+                + "<User sAMAccountName=\"DCAdmin\" sid=\"S-1-5-21-7-8-9-1001\" groups=\"Storage\" /></Domain></Accounts>");
+            string lBefore = Environment.GetEnvironmentVariable("CYSAREN_ACCOUNTS_FILE");
+            Environment.SetEnvironmentVariable("CYSAREN_ACCOUNTS_FILE", lFile);
+            try
+            {
+                AdUser lUser = await AdHandler.FindUserInAd("DCAdmin", IdentityType.SamAccountName, "corp.example", true);
+                Assert.Equal("corp", lUser.NetBiosName);
+                Assert.Equal(new[] { "Storage" }, lUser.Groups.Select(g => g.SamAccountName));
+
+                // Parallel sign-ins share the group cache, also while it is dropped after its interval.
+                ADGroupCache.DefaultInstance.RequeryInterval = TimeSpan.Zero;
+                Parallel.For(0, 20000, i => Assert.Single(ADGroupCache.DefaultInstance.GetGroupsOfAdUser("DCAdmin@corp.example")));
+            }
+            finally
+            {
+                ADGroupCache.DefaultInstance.RequeryInterval = TimeSpan.FromMinutes(15);
+                Environment.SetEnvironmentVariable("CYSAREN_ACCOUNTS_FILE", lBefore);
+                // The machine's domain, read during the lookup, is kept for the process; the other tests run outside one.
+                typeof(AdHandler).GetField("m_ComputerDomain", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
         }
 
         [Fact]

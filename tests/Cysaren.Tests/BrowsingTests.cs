@@ -83,7 +83,10 @@ namespace Cysaren.Tests
             lTree.SetViewType(InfoTypes.Details.Files);
             Assert.Equal(new object[] { "2", "1" }, lChildren().Select(c => c.Shape.Value));
 
+            // A stored root that is gone (error 87) leaves the selection, and the others are still listed.
+            ((List<Scan>)mContext.Session[Constants.VisibleRoots]).Insert(0, lUnknown);
             Assert.Equal(new[] { sFolder }, SelectedScans(lTree));
+            Assert.Single((List<Scan>)mContext.Session[Constants.VisibleRoots]);
             lTree.RemoveRoot(sFolder);
             Assert.Empty(SelectedScans(lTree));
         }

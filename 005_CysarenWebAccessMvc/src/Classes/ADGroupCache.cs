@@ -31,31 +31,29 @@ namespace Cysaren.WebAccessMvc.Classes
         public List<ADGroup> GetGroupsOfAdUser(string pUpn)
         {
             this.CheckLastRequeryInterval();
-            if (this.m_AdUserGroups == null)
+            // The cache is read, filled and reset under one lock, so only one thread queries the
+            // directory for a UPN and no thread sees the cache half-built or reset in use.
+            lock (cGetGroupsSyncLock)
             {
-                this.m_AdUserGroups = new Dictionary<string, List<ADGroup>>();
-            }
-
-            if (!this.m_AdUserGroups.ContainsKey(pUpn))
-            {
-                lock (cGetGroupsSyncLock)
+                if (this.m_AdUserGroups == null)
                 {
-                    // Checked again inside the lock so only one thread queries the directory for a
-                    // UPN; a UPN without '@' is never added.
-                    if (!this.m_AdUserGroups.ContainsKey(pUpn) && pUpn.Contains("@"))
-                    {
-                        // Namensauflösung: Benutzergruppen ermitteln (incl. Aufteilung in sam account name und domain)
-                        var lUserNameParts = pUpn.Split('@');
-                        var lAllUserGroups = ADUtils.GetGroupsOfAdUser(lUserNameParts[0], lUserNameParts[1], true);
-
-                        this.m_AdUserGroups.Add(pUpn, lAllUserGroups);
-                        return lAllUserGroups;
-                    }
+                    this.m_AdUserGroups = new Dictionary<string, List<ADGroup>>();
                 }
-            }
 
-            // Throws KeyNotFoundException for a UPN without '@' that was never cached.
-            return this.m_AdUserGroups[pUpn];
+                // A UPN without '@' is never added.
+                if (!this.m_AdUserGroups.ContainsKey(pUpn) && pUpn.Contains("@"))
+                {
+                    // Namensauflösung: Benutzergruppen ermitteln (incl. Aufteilung in sam account name und domain)
+                    var lUserNameParts = pUpn.Split('@');
+                    var lAllUserGroups = ADUtils.GetGroupsOfAdUser(lUserNameParts[0], lUserNameParts[1], true);
+
+                    this.m_AdUserGroups.Add(pUpn, lAllUserGroups);
+                    return lAllUserGroups;
+                }
+
+                // Throws KeyNotFoundException for a UPN without '@' that was never cached.
+                return this.m_AdUserGroups[pUpn];
+            }
         }
 
         public ADGroupCache()
@@ -79,8 +77,11 @@ namespace Cysaren.WebAccessMvc.Classes
 
         public void Reset()
         {
-            this.m_AdUserGroups = null;
-            this.m_LastRequeryTime = DateTime.Now;
+            lock (cGetGroupsSyncLock)
+            {
+                this.m_AdUserGroups = null;
+                this.m_LastRequeryTime = DateTime.Now;
+            }
         }
     }
 }

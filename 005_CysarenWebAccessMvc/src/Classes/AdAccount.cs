@@ -91,9 +91,9 @@ namespace Cysaren.WebAccessMvc.Classes
             string[] lSplitedUserDn = pPrincipal.DistinguishedName.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < lSplitedUserDn.Length; i++)
             {
-                // The first DN component containing "DC" is taken, so
-                // "CN=Anna,OU=X,DC=corp,DC=local" gives "corp", not the full domain.
-                if (lSplitedUserDn[i].Contains("DC"))
+                // The first "DC=" component is taken, so "CN=Anna,OU=X,DC=corp,DC=local" gives
+                // "corp", not the full domain.
+                if (lSplitedUserDn[i].TrimStart().StartsWith("DC=", StringComparison.OrdinalIgnoreCase))
                 {
                     // Index 1 is the value after '='; a component with nothing after '=' throws
                     // IndexOutOfRangeException.

@@ -290,9 +290,11 @@ namespace Cysaren.WebAccessMvc.Classes
 
                     using (PrincipalSearcher lSearcher = new PrincipalSearcher(lSearchUserPrincipal))
                     {
-                        // Results are not disposed one by one; each is copied into an AdUser
-                        // before the searcher is disposed.
-                        foreach (Principal lFoundPrincipal in lSearcher.FindAll())
+                        // Each result is copied into an AdUser, then disposed with the result
+                        // collection.
+                        using (PrincipalSearchResult<Principal> lResults = lSearcher.FindAll())
+                        foreach (Principal lFoundPrincipal in lResults)
+                        using (lFoundPrincipal)
                         {
                             // Passing true queries every user's groups, which costs one extra
                             // lookup per result.
@@ -430,7 +432,9 @@ namespace Cysaren.WebAccessMvc.Classes
 
                     using (PrincipalSearcher lSearcher = new PrincipalSearcher(lSearchGroupPrincipal))
                     {
-                        foreach (Principal lFoundPrincipal in lSearcher.FindAll())
+                        using (PrincipalSearchResult<Principal> lResults = lSearcher.FindAll())
+                        foreach (Principal lFoundPrincipal in lResults)
+                        using (lFoundPrincipal)
                         {
                             AdGroup lAdGroup = new AdGroup(lFoundPrincipal);
                             lFoundGroups.Add(lAdGroup);

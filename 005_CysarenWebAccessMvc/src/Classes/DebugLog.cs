@@ -66,12 +66,14 @@ namespace Cysaren.WebAccessMvc.Classes
             }
 
             httpForm.AttachFile("Bugreport", fullpath);
-            HttpWebResponse webResponse = httpForm.Submit();
-            // Any status other than 200 counts as failure, including other 2xx codes.
-            if (webResponse.StatusCode != HttpStatusCode.OK)
+            using (HttpWebResponse webResponse = httpForm.Submit())
             {
-                throw new System.Web.HttpException((int)webResponse.StatusCode, StringExtensions.FormatString("Http {0} failed.", webResponse.Method));
-            }            
+                // Any status other than 200 counts as failure, including other 2xx codes.
+                if (webResponse.StatusCode != HttpStatusCode.OK)
+                {
+                    throw new System.Web.HttpException((int)webResponse.StatusCode, StringExtensions.FormatString("Http {0} failed.", webResponse.Method));
+                }
+            }
         }
 
         public static System.Collections.Generic.IList<DebugLogZipFile> GetAllZipFiles

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Web;
 using Cysaren.WebAccessMvc.ErrorReporting;
 using Cysaren.WebAccessMvc.ErrorReporting.Persistence;
@@ -16,7 +17,7 @@ namespace Cysaren.WebAccessMvc.Classes
     {
         /// <summary>
         /// Shared static state, passed to the report through the callback while a report is being
-        /// made.
+        /// made; SaveErrorReport makes one report at a time.
         /// </summary>
         private static Dictionary<string, string> m_AdditionalInformation = new Dictionary<string, string>();
         public string Details { get; set; }
@@ -53,6 +54,7 @@ namespace Cysaren.WebAccessMvc.Classes
             ErrorReport.AdditionalInformationCallback = OnErrorReportAdditionalInformationCallback;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void SaveErrorReport(Exception pException, Dictionary<string, string> pAdditionalInfo = null)
         {
             // Expired service or user sessions are not reported.

@@ -83,7 +83,7 @@ namespace Cysaren.WebAccessMvc.Classes
 
             var serializer = new XmlSerializer(typeof (StoredSetup));
 
-            using (FileStream fs = new FileStream(AppModel.cPathStoredSetupXml, FileMode.Open))
+            using (FileStream fs = new FileStream(AppModel.cPathStoredSetupXml, FileMode.Open, FileAccess.Read))
             using (XmlReader reader = XmlReader.Create(fs))
             {
                 // Replaces the cache only if deserialization succeeds; a malformed file throws

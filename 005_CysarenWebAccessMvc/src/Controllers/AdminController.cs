@@ -193,6 +193,11 @@ namespace Cysaren.WebAccessMvc.Controllers
         [SuppressMessage("Microsoft.Design", "CA1011:ConsiderPassingBaseTypesAsParameters", Justification = "By the MVC a param in an action must be serializable.")]
         public async Task<ActionResult> DeleteAdAccount(AdAccount pAdAccount)
         {
+            if (!GetCurrentUserFromSession().Permissions.HasFlag(PermissionsEnum.HasAccessToAdminPage))
+            {
+                return NoPermissionRedirect();
+            }
+
             bool lTtlRanOut = false;
 
             //also check here for TTL => 30 days
@@ -262,7 +267,7 @@ namespace Cysaren.WebAccessMvc.Controllers
                 result.Add(lDetailedInfo);
             }
 
-            result = result.OrderByDescending(o => o.Date).ToList();
+            result = result.OrderByDescending(o => o.PlainDate).ToList();
 
             JsonResult lJsonResult = Json(result, JsonRequestBehavior.AllowGet);
             lJsonResult.MaxJsonLength = int.MaxValue;

@@ -73,12 +73,14 @@ namespace Cysaren.WebAccessMvc.Controllers
             // Instead of throwing a possibly unknown exception we instead throw a CurrentUserExpiredException.
             // This makes it possible to show a specific messages to the user 
             lCookie.Expires = DateTime.Now.AddDays(-1);
+            Response.Cookies.Add(lCookie);
             throw new CurrentUserExpiredException();
           }
         }
         else
         {
           lCookie.Expires = DateTime.Now.AddDays(-1);
+          Response.Cookies.Add(lCookie);
           throw new CurrentUserExpiredException();
         }
       }

@@ -164,11 +164,14 @@ namespace Cysaren.WebAccessMvc.Controllers
                 {
                     string lMessageOleService = Resources.Site.ErrorConnectingDatabase;
 
-                    // lOleService is still null whenever the constructor threw, so this check is
-                    // false here and the Windows-auth hint is not added.
-                    if (lOleService?.DbAuthIsWinAuth() ?? false)
+                    // lOleService is still null when the constructor threw, so a plain instance
+                    // tells whether the database uses Windows authentication.
+                    using (OleService lPlainOleService = new OleService())
                     {
-                        lMessageOleService += Resources.Site.Blank + Resources.Site.DatabaseChosenWindowsAuth;
+                        if ((lPlainOleService.DbConnectionString != null) && lPlainOleService.DbAuthIsWinAuth())
+                        {
+                            lMessageOleService += Resources.Site.Blank + Resources.Site.DatabaseChosenWindowsAuth;
+                        }
                     }
 
                     lMessageOleService += Resources.Site.Blank + Resources.Site.CheckInstallationStepsInOnlineManual;

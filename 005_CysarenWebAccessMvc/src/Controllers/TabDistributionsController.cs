@@ -30,20 +30,23 @@ namespace Cysaren.WebAccessMvc.Controllers
       }
       var lOleService = GetOleServiceFromSession();
       var lCurrentUser = GetCurrentUserFromSession();
-      // These values are set on the session's shared OLE service, so concurrent requests under the
-      // read-only session can overwrite one another's settings.
-      lOleService.ImageHeight = pImageHeight;
-      lOleService.ImageWidth = pImageWidth;
-      lOleService.PathId = pPathId;
-      lOleService.ThreeD = pThreeD;
-      lOleService.ChartType = lChartType;
-      lOleService.DistributionType = lChartType;
-      var lPaths = FileService.GenerateFileName(lOleService, lCurrentUser.SamAccountName, lChartType.ToString(), pSuffix);
-      var lResponse = new ResponseImageData();
-      lOleService.GenerateImage(lPaths.FilePath, lChartType, pPathId);
-      lResponse.WebName = lPaths.WebPath;
-      DebugLog.Log("End TabDistributionsController.GetImageData");
-      return Content((new JavaScriptSerializer()).Serialize(lResponse));
+      // These values are set on the session's shared OLE service, which concurrent requests under
+      // the read-only session share, so they are set and used under a lock on it.
+      lock (lOleService)
+      {
+        lOleService.ImageHeight = pImageHeight;
+        lOleService.ImageWidth = pImageWidth;
+        lOleService.PathId = pPathId;
+        lOleService.ThreeD = pThreeD;
+        lOleService.ChartType = lChartType;
+        lOleService.DistributionType = lChartType;
+        var lPaths = FileService.GenerateFileName(lOleService, lCurrentUser.SamAccountName, lChartType.ToString(), pSuffix);
+        var lResponse = new ResponseImageData();
+        lOleService.GenerateImage(lPaths.FilePath, lChartType, pPathId);
+        lResponse.WebName = lPaths.WebPath;
+        DebugLog.Log("End TabDistributionsController.GetImageData");
+        return Content((new JavaScriptSerializer()).Serialize(lResponse));
+      }
     }
   }
 }

@@ -72,30 +72,34 @@ namespace Cysaren.WebAccessMvc.Controllers
             OleService lOleService = this.GetOleServiceFromSession();
             IAppUser lCurrentUser = this.GetCurrentUserFromSession();
 
-            // Refresh in Options
-            lOleService.SetHistoryShowTypes(pRealSize, pAllocatedSpace, pAvarage);
-            lOleService.ImageHeight = pImageHeight;
-            lOleService.ImageWidth = pImageWidth;
-            lOleService.PathId = pPathId;
-            lOleService.ChartType = lChartType;
-            lOleService.ThreeD = pThreeD;
-            lOleService.ShowZero = pHistoryZero;
-            lOleService.ShowTotalDiskSpace = pHistoryTotal;
-            lOleService.ChartHistoryEqualizeSeries = pChartHistoryEqualizeSeries;
-            lOleService.HistoryGrid = pHistoryGrid;
+            // Refresh in Options; concurrent requests under the read-only session share the
+            // session's OleService, so its settings are set and used under a lock on it.
+            lock (lOleService)
+            {
+                lOleService.SetHistoryShowTypes(pRealSize, pAllocatedSpace, pAvarage);
+                lOleService.ImageHeight = pImageHeight;
+                lOleService.ImageWidth = pImageWidth;
+                lOleService.PathId = pPathId;
+                lOleService.ChartType = lChartType;
+                lOleService.ThreeD = pThreeD;
+                lOleService.ShowZero = pHistoryZero;
+                lOleService.ShowTotalDiskSpace = pHistoryTotal;
+                lOleService.ChartHistoryEqualizeSeries = pChartHistoryEqualizeSeries;
+                lOleService.HistoryGrid = pHistoryGrid;
 
-            FileServicePaths lFileServicePaths = FileService.GenerateFileName(lOleService, lCurrentUser.SamAccountName, lChartType.ToString(), pSuffix, null);
+                FileServicePaths lFileServicePaths = FileService.GenerateFileName(lOleService, lCurrentUser.SamAccountName, lChartType.ToString(), pSuffix, null);
 
-            var lImageData = new ResponseImageData();
+                var lImageData = new ResponseImageData();
 
-            // The options set above are read when the image is generated, so they have to be
-            // assigned first.
-            lOleService.GenerateImage(lFileServicePaths.FilePath, lChartType, pPathId, lProductiveDateFrom, lProductiveDateTo);
-            lImageData.WebName = lFileServicePaths.WebPath;
+                // The options set above are read when the image is generated, so they have to be
+                // assigned first.
+                lOleService.GenerateImage(lFileServicePaths.FilePath, lChartType, pPathId, lProductiveDateFrom, lProductiveDateTo);
+                lImageData.WebName = lFileServicePaths.WebPath;
 
-            DebugLog.Log("End TabHistoryController.GetImageData");
+                DebugLog.Log("End TabHistoryController.GetImageData");
 
-            return this.Content(new JavaScriptSerializer().Serialize(lImageData));
+                return this.Content(new JavaScriptSerializer().Serialize(lImageData));
+            }
         }
     }
 }

@@ -216,13 +216,13 @@ namespace Cysaren.WebAccessMvc.Controllers
                     }
                     catch (System.Runtime.InteropServices.COMException)
                     {
-                        // Only an invalid-parameter failure drops the stored root, so the next
-                        // call no longer retries it, but the exception is still rethrown in every
-                        // case and this request fails.
+                        // An invalid-parameter failure drops the stored root, so the next call no
+                        // longer retries it, and the other roots are still returned; any other
+                        // failure is rethrown and this request fails.
                         if (oleService.GetLastErrorCode == Win32ErrorCodes.ERROR_INVALID_PARAMETER)
                             scans.RemoveAt(i);
-                        
-                        throw;
+                        else
+                            throw;
                     }
                 }
 

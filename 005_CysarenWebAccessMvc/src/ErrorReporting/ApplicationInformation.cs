@@ -124,7 +124,7 @@ namespace Cysaren.WebAccessMvc.ErrorReporting {
             // unchecked lets the multiply-by-397 and XOR chain wrap on overflow instead of
             // throwing; null strings contribute 0.
             unchecked {
-                var hashCode = (AdditionalInformation != null? AdditionalInformation.GetHashCode() : 0);
+                var hashCode = AdditionalInformation.Aggregate(0, (h, p) => (h * 397) ^ (p.Key + ": " + p.Value).GetHashCode());
                 hashCode = (hashCode * 397) ^ (ApplicationName != null? ApplicationName.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (ApplicationVersion != null? ApplicationVersion.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (CommandlineArguments != null? CommandlineArguments.GetHashCode() : 0);
@@ -145,7 +145,7 @@ namespace Cysaren.WebAccessMvc.ErrorReporting {
             // them in a 25-character column so the values line up.
             var lStringBuilder = new StringBuilder();
             lStringBuilder.AppendLine("{0,-25}{1}".FormatString("Start time:", this.StartTime));
-            lStringBuilder.AppendLine("{0,-25}{1}".FormatString("Product type:", CysarenUtilsCore.CoreObject.ProductType.ToString()));
+            lStringBuilder.AppendLine("{0,-25}{1}".FormatString("Product type:", this.ProductType));
 
             // The kernel version appears in parentheses after the application version only when it
             // is set; the populating constructor always sets it, so null arises only from the

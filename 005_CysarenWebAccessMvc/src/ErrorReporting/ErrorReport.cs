@@ -586,9 +586,11 @@ namespace Cysaren.WebAccessMvc.ErrorReporting
                 UpdateLayoutAndShowReportWindow(pErrorReport, reportWindow);
 
                 // For a terminating error ShowDialog has already pumped messages until close, and
-                // Closed has exited the process, so no extra dispatcher loop is started.
+                // Closed has exited the process, so no extra dispatcher loop is started. Otherwise
+                // the loop runs what is still queued, then shuts down, so the thread ends.
                 if (!pErrorReport.IsTerminating)
                 {
+                    reportWindow.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(reportWindow.Dispatcher.InvokeShutdown));
                     Dispatcher.Run();
                 }
             });

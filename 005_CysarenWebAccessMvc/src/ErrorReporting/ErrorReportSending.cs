@@ -250,29 +250,33 @@ namespace Cysaren.WebAccessMvc.ErrorReporting
             string prefix = DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss", CultureInfo.InvariantCulture) + "-";
 
             List<TempFile> tempFiles = new List<TempFile>();
-            using (ZipArchive archive = ZipFile.Open(pTempZip.FilePath, ZipArchiveMode.Create))
+            try
             {
-                foreach (ExceptionDetail exceptionDetail in pExceptionDetails)
+                using (ZipArchive archive = ZipFile.Open(pTempZip.FilePath, ZipArchiveMode.Create))
                 {
-                    TempFile tempFile = new TempFile(".jnr");
-                    tempFiles.Add(tempFile);
-                    Files.SaveToTxtFile(GetBody(exceptionDetail), tempFile.FilePath);
-
-                    // Entries are grouped in one folder per report id under the shared timestamp
-                    // prefix.
-                    archive.CreateEntryFromFile(tempFile.FilePath, prefix + exceptionDetail.ReportId + "/" + tempFile.FileName);
-                    if (!string.IsNullOrEmpty(exceptionDetail.ScreenshotPath) && File.Exists(exceptionDetail.ScreenshotPath))
+                    foreach (ExceptionDetail exceptionDetail in pExceptionDetails)
                     {
-                        string s = new FileInfo(exceptionDetail.ScreenshotPath).Name;
-                        archive.CreateEntryFromFile(exceptionDetail.ScreenshotPath, prefix + exceptionDetail.ReportId + "/" + s);
+                        TempFile tempFile = new TempFile(".jnr");
+                        tempFiles.Add(tempFile);
+                        Files.SaveToTxtFile(GetBody(exceptionDetail), tempFile.FilePath);
+
+                        // Entries are grouped in one folder per report id under the shared timestamp
+                        // prefix.
+                        archive.CreateEntryFromFile(tempFile.FilePath, prefix + exceptionDetail.ReportId + "/" + tempFile.FileName);
+                        if (!string.IsNullOrEmpty(exceptionDetail.ScreenshotPath) && File.Exists(exceptionDetail.ScreenshotPath))
+                        {
+                            string s = new FileInfo(exceptionDetail.ScreenshotPath).Name;
+                            archive.CreateEntryFromFile(exceptionDetail.ScreenshotPath, prefix + exceptionDetail.ReportId + "/" + s);
+                        }
                     }
                 }
             }
-
-            // The text files are disposed only after the archive is closed, since
-            // CreateEntryFromFile reads them while writing; an exception before this line skips
-            // their disposal.
-            tempFiles.ForEach(t => t.Dispose());
+            finally
+            {
+                // The text files are disposed only after the archive is closed, since
+                // CreateEntryFromFile reads them while writing, and also when writing failed.
+                tempFiles.ForEach(t => t.Dispose());
+            }
         }
     }
 }

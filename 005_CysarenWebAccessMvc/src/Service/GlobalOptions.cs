@@ -132,9 +132,8 @@ public class GlobalOptions
 					fileName));
 		}
 
-		// A document without a FileTypes element leaves FileGroups null, and this line then throws
-		// NullReferenceException rather than GlobalOptionsException.
-		if (m_Config.FileGroups.Count == 0)
+		// A document without a FileTypes element leaves FileGroups null.
+		if (m_Config.FileGroups == null || m_Config.FileGroups.Count == 0)
 		{
 			throw new GlobalOptionsException(
 				string.Format(

@@ -306,7 +306,7 @@ namespace Cysaren.WebAccessMvc.Service
             this.m_SpaceObserver.SetOption("IsWebClient", "True");
             DebugLog.Log("End OleServiceFromSession.InitOleService SetIsWebClient");
 
-            if (!string.IsNullOrEmpty(pConnectionstring) && (this.DbConnectionString.ToUpper(CultureInfo.InvariantCulture) != pConnectionstring.ToUpper(CultureInfo.InvariantCulture)))
+            if (!string.IsNullOrEmpty(pConnectionstring) && !string.Equals(this.m_SpaceObserver.ConnectionString, pConnectionstring, StringComparison.OrdinalIgnoreCase))
             {
                 this.DbConnectionString = pConnectionstring;
             }
