@@ -40,14 +40,16 @@ internal class DismFeature
   private static List<DismFeature> GetAllFeatures()
   {
     // The dism query runs once per process; later calls reuse this list, so a feature enabled
-    // afterwards still shows its old state here.
+    // afterwards still shows its old state here. The list is kept only once dism has answered, so
+    // a failed query is run again on the next call.
     if (DismFeature.cachedFeatures != null)
       return DismFeature.cachedFeatures;
+    List<string> lines = DismFeature.RunDismWithOutput("/online /Get-Features /English /Format:Table");
     DismFeature.cachedFeatures = new List<DismFeature>();
     // Only table rows with exactly one '|' are kept, so header, separator and summary lines drop
     // out; a row such as "IIS-WebServerRole | Enabled" becomes name "IIS-WebServerRole" and state
     // "Enabled". /English keeps the state words the same on any system language.
-    foreach (string line in DismFeature.RunDismWithOutput("/online /Get-Features /English /Format:Table"))
+    foreach (string line in lines)
     {
       if (line != null)
       {
@@ -97,11 +99,12 @@ internal class DismFeature
       // add lines before the clear; any earlier caller's list is emptied.
       DismFeature.outputLines.Clear();
       process.BeginOutputReadLine();
-      // The wait is capped at two minutes; if dism is still running, reading ExitCode throws
-      // InvalidOperationException, which the catch below does not handle. Once it has ended, the
-      // wait without a limit lets the asynchronous reader deliver the last lines.
-      if (process.WaitForExit(120000))
-        process.WaitForExit();
+      // The wait is capped at two minutes; a dism still running then is stopped. Once it has ended,
+      // the wait without a limit lets the asynchronous reader deliver the last lines, and ExitCode
+      // can be read.
+      if (!process.WaitForExit(120000))
+        process.Kill();
+      process.WaitForExit();
       try
       {
         if (process.ExitCode == 11)
@@ -110,6 +113,7 @@ internal class DismFeature
       catch (DismNotFoundException ex)
       {
         Cysaren.WebAccessMvc.Classes.EventLogger.WriteException(ex);
+        throw;
       }
       process.Close();
     }

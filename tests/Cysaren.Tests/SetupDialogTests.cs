@@ -115,6 +115,37 @@ namespace Cysaren.Tests
             }
         }
 
+        // Here DISM is missing (no \DISM.exe), so the feature state check and an enable both fail: the dialog must not
+        // pass that as every feature enabled, nor mark the feature done, nor end the activation as complete.
+        [Fact]
+        public void ActivateWindowsFeaturesShowsAFailedCheckOrEnableAsAFailure()
+        {
+            using (var lForm = new ActivateWindowsFeatures())
+            {
+                const BindingFlags cPrivate = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+                Func<string, object, Exception> lRun = (pHandler, pArgs) =>
+                {
+                    try { typeof(ActivateWindowsFeatures).GetMethod(pHandler, cPrivate).Invoke(lForm, new[] { null, pArgs }); return null; }
+                    catch (TargetInvocationException ex) { return ex.InnerException; }
+                };
+                Func<string, object> lField = pName => typeof(ActivateWindowsFeatures).GetField(pName, cPrivate).GetValue(lForm);
+
+                Exception lCheck = lRun("OnBackgroundWorkerDoWork", new System.ComponentModel.DoWorkEventArgs(null));
+                Assert.IsType<DismNotFoundException>(lCheck);
+                lRun("OnBackgroundWorkerCompleted", new System.ComponentModel.RunWorkerCompletedEventArgs(null, lCheck, false));
+                Assert.False((bool)lField("activationCompleted"));
+                Assert.Equal(lCheck.Message, ((Label)lField("TextState")).Text);
+
+                object lFeature = ((System.Collections.IList)lField("WindowsFeatures"))[0];
+                ((System.Collections.IList)lField("WindowsFeaturesDisabled")).Add(lFeature);
+                Exception lEnable = lRun("backgroundWorkerActivateWindowsFeature", new System.ComponentModel.DoWorkEventArgs(null));
+                Assert.IsType<DismNotFoundException>(lEnable);
+                lRun("activateFeaturesComplete", new System.ComponentModel.RunWorkerCompletedEventArgs(null, lEnable, false));
+                Assert.Equal(0, (int)lField("processedFeatures"));
+                Assert.False((bool)lField("activationCompleted"));
+            }
+        }
+
         [Fact]
         public async Task AdminRoleAddsAnAccountOnceAndSavesItToTheAdministratorRole()
         {

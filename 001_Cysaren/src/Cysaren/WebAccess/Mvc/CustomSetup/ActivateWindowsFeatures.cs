@@ -134,6 +134,12 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
         /// </summary>
         private void OnBackgroundWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                this.ShowFailure(e.Error);
+                return;
+            }
+
             // event handler for thread complete.
             int listCount = this.WindowsFeaturesDisabled.Count;
             int featureNumber = 0;
@@ -220,7 +226,13 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
         /// </summary>
         private void activateFeaturesComplete(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The feature is marked done whatever the result was. e.Error is not checked here.
+            // A failed enable ends the chain; the feature is not marked done.
+            if (e.Error != null)
+            {
+                this.ShowFailure(e.Error);
+                return;
+            }
+
             this.WindowsFeaturesDisabled[this.processedFeatures].SetState(Resources.Setup.qd());
             this.DisplayListViewInfo(this.WindowsFeaturesDisabled[this.processedFeatures]);
             this.processedFeatures++;
@@ -258,6 +270,18 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
                     }
                 }
             });
+        }
+
+        /// <summary>
+        /// A failed state check or enable is logged and shown with Cancel alone, so the activation
+        /// cannot end as complete.
+        /// </summary>
+        private void ShowFailure(Exception error)
+        {
+            Cysaren.WebAccessMvc.Classes.EventLogger.WriteException(error);
+            this.TextState.Text = error.Message;
+            this.HourGlass.Hide();
+            this.bttnCancel.Show();
         }
 
         private void DisplayBttnCancelOrOKDependingOnFeatureState(bool state = false)

@@ -10,6 +10,7 @@ using System.DirectoryServices.AccountManagement;
 using System.Globalization;
 using System.Linq;
 using System.Management;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -63,9 +64,14 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             Show();
             WindowState = FormWindowState.Normal;
 
-            // Not awaited, so Load returns at once and the grid fills later. Exceptions from the
-            // load are not observed here.
-            Task.Run(async () => await LoadAssociatedAccountsAsync(new FirebirdWrapper()));
+            // Not awaited, so Load returns at once and the grid fills later. Started on the UI
+            // thread, the load resumes there after its await, so the grid is changed on its own
+            // thread; a failed load is logged and shown.
+            LoadAssociatedAccountsAsync(new FirebirdWrapper()).ContinueWith(pTask =>
+            {
+                EventLogger.WriteException(pTask.Exception.GetBaseException());
+                MessageBox.Show(Resources.Setup.GetAnErrorOccured());
+            }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
 
             txtBoxSearch.Focus();
         }
@@ -142,7 +148,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             {
                 worker.DoWork += Search_WorkStarted;
                 worker.RunWorkerCompleted += Search_WorkCompleted;
-                worker.RunWorkerAsync();
+                worker.RunWorkerAsync(txtBoxSearch.Text.Trim());
             }
         }
 
@@ -157,8 +163,9 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
                 });
             }
 
-            // Read on the worker thread. An empty string still goes to AdHandler.Find.
-            string searchString = txtBoxSearch.Text.Trim();
+            // Read on the UI thread when the search starts. An empty string still goes to
+            // AdHandler.Find.
+            string searchString = (string)e.Argument;
             bool searchTaskIsFaulted = false;
             List<IAdAccount> searchResults = new List<IAdAccount>();
 
@@ -286,11 +293,12 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
                 checkIfCurrentUserIsMemberOf.WorkerSupportsCancellation = true;
                 checkIfCurrentUserIsMemberOf.DoWork += CheckIfCurrentUserIsMemberOf_DoWorkAsync;
                 checkIfCurrentUserIsMemberOf.RunWorkerCompleted += CheckIfCurrentUserIsMemberOf_RunWorkerCompleted;
-                checkIfCurrentUserIsMemberOf.RunWorkerAsync();
+                // The worker checks a copy of the list, which the user may change meanwhile.
+                checkIfCurrentUserIsMemberOf.RunWorkerAsync(Accounts.ToList());
             }
         }
 
-        private async void CheckIfCurrentUserIsMemberOf_DoWorkAsync(object sender, DoWorkEventArgs e)
+        private void CheckIfCurrentUserIsMemberOf_DoWorkAsync(object sender, DoWorkEventArgs e)
         {
             string fullDomainLogin = null;
             string domain = null;
@@ -307,15 +315,16 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             domain = AdHandler.GetDomainFromLogin(fullDomainLogin);
 
             // The domain directory is tried first. The local machine is searched only when that
-            // finds nobody.
-            IAdUser currentLogonUser = await AdHandler.FindUserInAd(user, IdentityType.SamAccountName, domain, true).ConfigureAwait(false);
+            // finds nobody. Both are waited for here, so an error reaches RunWorkerCompleted and
+            // completion follows the check.
+            IAdUser currentLogonUser = AdHandler.FindUserInAd(user, IdentityType.SamAccountName, domain, true).GetAwaiter().GetResult();
             if (currentLogonUser == null)
             {
-                currentLogonUser = await AdHandler.FindUserOnLocalMachine(user, IdentityType.SamAccountName, pAttachGroups: true).ConfigureAwait(false);
+                currentLogonUser = AdHandler.FindUserOnLocalMachine(user, IdentityType.SamAccountName, pAttachGroups: true).GetAwaiter().GetResult();
             }
             if (currentLogonUser != null)
             {
-                foreach (IAdAccount account in Accounts)
+                foreach (IAdAccount account in (List<AdAccount>)e.Argument)
                 {
                     // SIDs are compared ordinally, ignoring case. A direct match means the
                     // signed-in user is listed in person, so no warning is needed.
@@ -390,7 +399,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             Accounts.Clear();
 
             //Get all assoc admin accounts and add to accounts
-            Accounts.AddRange(await pWrapper.GetAdAccountsRoleAssoc(adminRole.Id).ConfigureAwait(false));
+            Accounts.AddRange(await pWrapper.GetAdAccountsRoleAssoc(adminRole.Id));
 
             //Bind ds to datagrid
             bindingSource.DataSource = Accounts;

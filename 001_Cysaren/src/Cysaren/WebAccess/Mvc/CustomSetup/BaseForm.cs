@@ -17,7 +17,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
         {
             // Control, Shift and Alt must all be held; then TestException is thrown out of the
             // event handler.
-            if (e.Modifiers.HasFlag(Keys.Shift) && e.Modifiers.HasFlag(Keys.Control) && e.Modifiers.HasFlag(Keys.Alt) && e.KeyCode.HasFlag(Keys.E))
+            if (e.Modifiers.HasFlag(Keys.Shift) && e.Modifiers.HasFlag(Keys.Control) && e.Modifiers.HasFlag(Keys.Alt) && e.KeyCode == Keys.E)
             {
                 throw new TestException();
             }

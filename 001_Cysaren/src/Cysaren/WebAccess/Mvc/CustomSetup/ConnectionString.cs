@@ -88,7 +88,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
         protected override void Dispose(bool disposing)
         {
             OleService oleService = this.oleService;
-            if (oleService != null)
+            if (disposing && oleService != null)
             {
                 this.oleService.Dispose();
             }
