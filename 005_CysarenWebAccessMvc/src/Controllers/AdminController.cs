@@ -150,7 +150,7 @@ namespace Cysaren.WebAccessMvc.Controllers
                 new
                 {
                     pMessage = Resources.Site.AdminPagePermissionDenied + ".",
-                    pStatusCode = (int)HttpStatusCode.InternalServerError,
+                    pStatusCode = (int)HttpStatusCode.Forbidden,
                     pIsAjaxRequest = Request.IsAjaxRequest()
                 });
         }

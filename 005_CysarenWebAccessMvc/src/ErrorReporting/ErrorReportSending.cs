@@ -147,7 +147,7 @@ namespace Cysaren.WebAccessMvc.ErrorReporting
                 // The note is inserted right after the first line break, so it lands directly
                 // below the sender line that GetBody writes first.
                 int endOfFirstLine = body.IndexOf(Environment.NewLine, StringComparison.Ordinal);
-                body = body.Insert(endOfFirstLine + 1, "Screenshot attached" + Environment.NewLine);
+                body = body.Insert(endOfFirstLine + Environment.NewLine.Length, "Screenshot attached" + Environment.NewLine);
             }
 
             // An explicit source address wins over the reporter's own address; the SMTP path
@@ -229,9 +229,8 @@ namespace Cysaren.WebAccessMvc.ErrorReporting
                 mail.Body = pBody;
                 mail.Subject = pSubject;
                 mail.IsBodyHtml = true;
-                // The attachment is a zip archive written by WriteFilesToZip, although it is
-                // labelled as gzip.
-                mail.Attachments.Add(new Attachment(pZipFile.FilePath, new ContentType("application/gzip")));
+                // The attachment is the zip archive written by WriteFilesToZip.
+                mail.Attachments.Add(new Attachment(pZipFile.FilePath, new ContentType("application/zip")));
 
                 using (SmtpClient smtpClient = new SmtpClient())
                 {

@@ -91,9 +91,10 @@ public class GlobalOptions
 
 		FileInfo globalOptionsFileInfo = new(globalOptionsPath);
 
-		// The executable is asked to write its current settings into the empty file; the call
-		// waits for it to exit and the exit code is ignored.
-		if (globalOptionsFileInfo.Length == 0)
+		// The executable is asked to write its current settings into the empty file, or the missing
+		// one when it could not be created; the call waits for it to exit and the exit code is
+		// ignored.
+		if (!globalOptionsFileInfo.Exists || globalOptionsFileInfo.Length == 0)
 		{
 			FileService.CallExecutable(
 				pOleService.FullPathToSpaceObServerExe,
