@@ -4,9 +4,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
+using System.Web.Hosting;
 using System.Web.Mvc;
+using Cysaren.WebAccessMvc;
 using Cysaren.WebAccessMvc.Classes;
 using Cysaren.WebAccessMvc.Controllers;
 using Cysaren.WebAccessMvc.Interfaces;
@@ -112,6 +117,35 @@ namespace Cysaren.Tests
                 Assert.True(Data<bool>(lAdmin.SendErrorReports("admin@example.test")));
             Assert.Contains("MailFrom: <admin@example.test>", File.ReadAllText(Directory.GetFiles(lReceived, "fields.txt", SearchOption.AllDirectories).Single()));
             Assert.Equal(0, Data<int>(lAdmin.CountAllErrorReports()));
+
+            // A failed request's report keeps its URL, but not a body that holds a password, also in JSON.
+            var lRequest = new HttpContext(new PostRequest("{\"pUserName\":\"admin\",\"pPassword\":\"hunter2\"}"));
+            lRequest.AddError(new HttpException(404, "not found"));
+            HttpContext.Current = lRequest;
+            try
+            {
+                // The host binds the application to the request; what follows the saved report needs a running site.
+                var lApplication = new MvcApplication();
+                typeof(HttpApplication).GetField("context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(lApplication, lRequest);
+                Record.Exception(() => typeof(MvcApplication).GetMethod("Application_Error", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lApplication, new object[] { null, EventArgs.Empty }));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+            string lReport = File.ReadAllText(Directory.GetFiles(AppModel.cPathToErrorReportDir, "*.xml").Single());
+            Assert.Contains("Request Uri: http://127.0.0.1/Auth/Nope | Params: " + Resources.Site.CannotShowParametersBecauseOfPassword, lReport);
+        }
+
+        // A POST as the ASP.NET host hands it in.
+        sealed class PostRequest : SimpleWorkerRequest
+        {
+            readonly byte[] mBody;
+            public PostRequest(string pBody) : base("/", TestEnvironment.Root, "Auth/Nope", "", new StringWriter()) { mBody = Encoding.UTF8.GetBytes(pBody); }
+            public override string GetHttpVerbName() => "POST";
+            public override byte[] GetPreloadedEntityBody() => mBody;
+            public override bool IsEntireEntityBodyIsPreloaded() => true;
+            public override string GetKnownRequestHeader(int pIndex) => pIndex == HeaderContentLength ? mBody.Length.ToString() : pIndex == HeaderContentType ? "application/json" : null;
         }
 
         [Fact]
