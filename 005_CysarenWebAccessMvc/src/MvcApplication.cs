@@ -235,9 +235,7 @@ namespace Cysaren.WebAccessMvc {
 				if(lService != null) {
 					lService.Dispose();
 				}
-				// Removes a literal key, which may differ from the constant used for the lookup
-				// above.
-				Session.Remove("OleServiceFromSession");
+				Session.Remove(Constants.OleServiceFromSession);
 			}
 			Application.UnLock();
 		}

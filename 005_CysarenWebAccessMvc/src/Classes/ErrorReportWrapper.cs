@@ -75,8 +75,8 @@ namespace Cysaren.WebAccessMvc.Classes
             // CreateReport reads the additional data through the callback, so the dictionary must
             // be filled before this call.
             var report = ErrorReport.CreateReport(null, eventArgs);
-            var erpsfss = new ErrorReportFileSystemStorageProvider(ErrorReport.ErrorReportFolder);
-            erpsfss.SaveReport(report.ExceptionDetail);
+            var errorReportProvider = new ErrorReportFileSystemStorageProvider(ErrorReport.ErrorReportFolder);
+            errorReportProvider.SaveReport(report.ExceptionDetail);
 			m_AdditionalInformation.Clear();
 		}
 

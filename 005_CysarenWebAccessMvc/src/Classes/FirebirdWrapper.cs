@@ -157,7 +157,7 @@ namespace Cysaren.WebAccessMvc.Classes
                     lFbCommand.Parameters.Add("@sid", FbDbType.VarChar);
                     lFbCommand.CommandText = "select * from AdAccounts where sid = @sid;";
                     lFbCommand.Parameters["@sid"].Value = pSid;
-                    List<RegisteredUser> lRegisteredUsers = await GetRegisteredUsersFromFromActiveDirectoryByReader(lFbCommand.ExecuteReader()).ConfigureAwait(false);
+                    List<RegisteredUser> lRegisteredUsers = await GetRegisteredUsersFromActiveDirectoryByReader(lFbCommand.ExecuteReader()).ConfigureAwait(false);
                     if (lRegisteredUsers.Count == 0)
                     {
                         return null;
@@ -354,12 +354,12 @@ namespace Cysaren.WebAccessMvc.Classes
                     lFbCommand.CommandText = "select * from AdAccounts where dateadd(@ttl day to lastlogin) >= cast('NOW' as timestamp);";
                     lFbCommand.Parameters["@ttl"].Value = 30;
 
-                    return await GetRegisteredUsersFromFromActiveDirectoryByReader(lFbCommand.ExecuteReader()).ConfigureAwait(false);
+                    return await GetRegisteredUsersFromActiveDirectoryByReader(lFbCommand.ExecuteReader()).ConfigureAwait(false);
                 }
             }
         }
 
-        private static async Task<List<RegisteredUser>> GetRegisteredUsersFromFromActiveDirectoryByReader(IDataReader pReader)
+        private static async Task<List<RegisteredUser>> GetRegisteredUsersFromActiveDirectoryByReader(IDataReader pReader)
         {
             List<RegisteredUser> lRegisteredUsers = new List<RegisteredUser>();
 
@@ -416,12 +416,12 @@ namespace Cysaren.WebAccessMvc.Classes
                     lFbCommand.CommandText = "Select * from Roles_AdAccounts_Assoc left join AdAccounts on Roles_AdAccounts_Assoc.AdAccount_sid = AdAccounts.sid where Roles_AdAccounts_Assoc.Role_Id = @id;";
                     lFbCommand.Parameters.Add("@id", pRoleId);
 
-                    return await GetAdAccountsFromFromActiveDirectoryByReader(lFbCommand.ExecuteReader()).ConfigureAwait(false);
+                    return await GetAdAccountsFromActiveDirectoryByReader(lFbCommand.ExecuteReader()).ConfigureAwait(false);
                 }
             }
         }
 
-        private static async Task<List<AdAccount>> GetAdAccountsFromFromActiveDirectoryByReader(IDataReader pReader)
+        private static async Task<List<AdAccount>> GetAdAccountsFromActiveDirectoryByReader(IDataReader pReader)
         {
             List<AdAccount> lAdAccounts = new List<AdAccount>();
 

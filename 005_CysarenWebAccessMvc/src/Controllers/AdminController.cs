@@ -467,9 +467,7 @@ namespace Cysaren.WebAccessMvc.Controllers
                 return NoPermissionRedirect();
             }
 
-            var wrap = new FirebirdWrapper();
-
-            IList<Role> result = wrap.GetAllRoles;
+            IList<Role> result = new FirebirdWrapper().GetAllRoles;
 
             return Json(result, JsonRequestBehavior.AllowGet);
         }

@@ -218,10 +218,10 @@ namespace Cysaren.WebAccessMvc.Controllers
       {
         DebugLog.Log("AuthController Redirect");
         // The stored return URL came from SaveQueryString, so it is one of ValidReturnUrls.
-        if (Session["ReturnUrl"] != null)
+        if (Session[Constants.ReturnUrl] != null)
         {
-          string lActionName = base.Server.UrlDecode(Session["ReturnUrl"] as string);
-          Session["ReturnUrl"] = null;
+          string lActionName = base.Server.UrlDecode(Session[Constants.ReturnUrl] as string);
+          Session[Constants.ReturnUrl] = null;
           return Redirect(lActionName);
         }
         else
@@ -254,7 +254,7 @@ namespace Cysaren.WebAccessMvc.Controllers
         var lStringUrl = Request.QueryString.Get("ReturnUrl");
         if (ValidReturnUrls.Contains(lStringUrl, StringComparer.OrdinalIgnoreCase))
         {
-          Session[Classes.Constants.ReturnUrl] = Request.QueryString.Get("ReturnUrl");
+          Session[Constants.ReturnUrl] = Request.QueryString.Get("ReturnUrl");
         }
       }
       if (Request.QueryString["pPath"] is not null)

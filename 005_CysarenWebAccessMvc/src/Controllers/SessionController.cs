@@ -232,10 +232,10 @@ namespace Cysaren.WebAccessMvc.Controllers
                     lOleService.Dispose();
                 }
 
-                this.Session.Remove("OleServiceFromSession");
+                this.Session.Remove(Constants.OleServiceFromSession);
             }
 
-            this.Session.Remove("VisibleRoots");
+            this.Session.Remove(Constants.VisibleRoots);
             this.Session.Remove("RootCount");
         }
     }

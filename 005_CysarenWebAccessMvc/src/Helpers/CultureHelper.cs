@@ -15,7 +15,7 @@ namespace Cysaren.WebAccessMvc.Helpers
             "de-De"  // German  [DE]
         };
 
-        public static bool IsRighToLeft() => Thread.CurrentThread.CurrentCulture.TextInfo.IsRightToLeft;
+        public static bool IsRightToLeft() => Thread.CurrentThread.CurrentCulture.TextInfo.IsRightToLeft;
 
         public static string GetImplementedCulture(string pCultureName)
         {

@@ -61,13 +61,13 @@ namespace Cysaren.WebAccessMvc.Models
 
     public class Permission : IPermission
     {
-        private string m_DislpayName;
+        private string m_DisplayName;
         private string m_Description;
         public int Id { get; set; }
 
         public string Name { get; set; }
 
-        public string DisplayName => m_DislpayName;
+        public string DisplayName => m_DisplayName;
 
         public string Description => m_Description;
 
@@ -77,36 +77,36 @@ namespace Cysaren.WebAccessMvc.Models
         /// </summary>
         private string SetDisplayName()
         {
-            if (m_DislpayName == null)
+            if (m_DisplayName == null)
             {
                 switch ((PermissionsEnum)Id)
                 {
                 case PermissionsEnum.None:
-                    m_DislpayName = Resources.Site.NoPermissions;
+                    m_DisplayName = Resources.Site.NoPermissions;
                     m_Description = Resources.Site.NoPermissionsDescription;
                     break;
                 case PermissionsEnum.HasAccessToAdminPage:
-                    m_DislpayName = Resources.Site.HasAccessToAdminPage;
+                    m_DisplayName = Resources.Site.HasAccessToAdminPage;
                     m_Description = Resources.Site.HasAccessToAdminPageDescription;
                     break;
                 case PermissionsEnum.ShowAllData:
-                    m_DislpayName = Resources.Site.ShowAllData;
+                    m_DisplayName = Resources.Site.ShowAllData;
                     m_Description = Resources.Site.ShowAllDataDescription;
                     break;
                 case PermissionsEnum.ShowTabUsers:
-                    m_DislpayName = Resources.Site.ShowTabUsers;
+                    m_DisplayName = Resources.Site.ShowTabUsers;
                     m_Description = Resources.Site.ShowTabUsersDescription;
                     break;
                 case PermissionsEnum.ShowTreeViewCheckBoxes:
-                    m_DislpayName = Resources.Site.ShowTreeViewCheckBoxes;
+                    m_DisplayName = Resources.Site.ShowTreeViewCheckBoxes;
                     m_Description = Resources.Site.ShowTreeViewCheckBoxesDescription;
                     break;
                 case PermissionsEnum.StartScans:
-                    m_DislpayName = Resources.Site.PermissionTriggerScans;
+                    m_DisplayName = Resources.Site.PermissionTriggerScans;
                     m_Description = Resources.Site.PermissionTriggerScansDescription;
                     break;
                 case PermissionsEnum.All:
-                    m_DislpayName = Resources.Site.AllPermissions;
+                    m_DisplayName = Resources.Site.AllPermissions;
                     m_Description = Resources.Site.AllPermissionsDescription;
                     break;
                 default:
@@ -118,7 +118,7 @@ namespace Cysaren.WebAccessMvc.Models
                             Id));
                 }
             }
-            return m_DislpayName;
+            return m_DisplayName;
         }
 
         public bool IsEnabled { get; set; }
