@@ -58,37 +58,34 @@ internal static class SetupTasks
 
     internal static async Task SyncAdLoginAsync()
     {
-        // StoredSetup.Cached is read again after ReadXmlFile, so the local copy is not used for
-        // the checks below.
-        StoredSetup setup = StoredSetup.Cached;
-        if (setup == null)
+        if (StoredSetup.Cached == null)
             StoredSetup.ReadXmlFile();
 
         if (StoredSetup.Cached.AdminBackend == null || StoredSetup.Cached.AdminBackend.Name == null)
             return;
 
-        string samName = StoredSetup.Cached.AdminBackend.Name;
-        string Dom = AdHandler.GetDomainFromLogin(samName);
-        string Sam = AdHandler.GetSamAccountNameFromLogin(samName);
+        string login = StoredSetup.Cached.AdminBackend.Name;
+        string domain = AdHandler.GetDomainFromLogin(login);
+        string sam = AdHandler.GetSamAccountNameFromLogin(login);
         AdAccount adAccount = null;
 
         // A login without both a domain and a SAM part is never looked up, and no admin is added.
-        if (Sam != null && Dom != null)
+        if (sam != null && domain != null)
         {
             // Lookup order: domain user, domain group, local user, local group; the first match
             // wins.
-            adAccount = await AdHandler.FindUserInAd(Sam, IdentityType.SamAccountName, Dom, false).ConfigureAwait(false);
+            adAccount = await AdHandler.FindUserInAd(sam, IdentityType.SamAccountName, domain, false).ConfigureAwait(false);
             if (adAccount == null)
             {
-                adAccount = await AdHandler.FindGroupInAd(Sam, IdentityType.SamAccountName, Dom);
+                adAccount = await AdHandler.FindGroupInAd(sam, IdentityType.SamAccountName, domain);
             }
             if (adAccount == null)
             {
-                adAccount = await AdHandler.FindUserOnLocalMachine(Sam, IdentityType.SamAccountName, false).ConfigureAwait(false);
+                adAccount = await AdHandler.FindUserOnLocalMachine(sam, IdentityType.SamAccountName, false).ConfigureAwait(false);
             }
             if (adAccount == null)
             {
-                adAccount = await AdHandler.FindGroupOnLocalComputer(Sam, IdentityType.SamAccountName);
+                adAccount = await AdHandler.FindGroupOnLocalComputer(sam, IdentityType.SamAccountName);
             }
         }
 

@@ -303,7 +303,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
         /// The button defaults to No, so pressing Enter keeps the dialog open. Answering Yes sets
         /// the MSI install-failure exit code and lets the close go ahead.
         /// </summary>
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void ActivateWindowsFeatures_FormClosing(object sender, FormClosingEventArgs e)
         {
             // closing before activation has completed needs to be confirmed
             if (!this.activationCompleted)
@@ -455,7 +455,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             this.Controls.Add(this.label1);
             this.KeyPreview = true;
             this.Name = "ActivateWindowsFeatures";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ActivateWindowsFeatures_FormClosing);
             this.Load += new System.EventHandler(this.ActivateWindowsFeatures_Load);
             ((System.ComponentModel.ISupportInitialize)(this.HourGlass)).EndInit();
             this.groupBox1.ResumeLayout(false);

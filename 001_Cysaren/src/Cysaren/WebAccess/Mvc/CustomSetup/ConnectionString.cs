@@ -37,7 +37,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
 
         private void BttnApply_Click(object sender, EventArgs e)
         {
-            InstanciateOle();
+            InstantiateOle();
             LogText(
                 "Assigning connectistring " +
                 textBoxConnectionString.Text);
@@ -48,7 +48,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
                     ToString(CultureInfo.InvariantCulture));
         }
 
-        private void InstanciateOle()
+        private void InstantiateOle()
         {
             OleService oleService = this.oleService;
             if (oleService == null)
@@ -66,7 +66,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
 
         private void CreateOleInstance_Click(object sender, EventArgs e)
         {
-            InstanciateOle();
+            InstantiateOle();
         }
 
         private void DisposeOleInstance_Click(object sender, EventArgs e)

@@ -23,7 +23,7 @@ using System.Windows.Forms;
          }
       }
 
-      private void Form1_Load(object sender, EventArgs e)
+      private void NET45Error_Load(object sender, EventArgs e)
       {
          // Minimizing, showing, then restoring brings the window to the front of other windows
          // when it opens.
@@ -73,7 +73,7 @@ using System.Windows.Forms;
          Controls.Add(pictureBox1);
          Controls.Add(bttnApply);
          Name = "NET45Error";
-         Load += new EventHandler(Form1_Load);
+         Load += new EventHandler(NET45Error_Load);
          ((ISupportInitialize)pictureBox1).EndInit();
          ResumeLayout(false);
       }

@@ -22,7 +22,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
             }
         }
 
-        private static void CustomOptions(bool pcustomWebsite, string pwebSiteName, string pappName, string pappPool)
+        private static void CustomOptions(bool pCustomWebsite, string pWebSiteName, string pAppName, string pAppPool)
         {
             StringBuilder sb = new StringBuilder();
 
@@ -43,23 +43,23 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
 
                 // Each IIS or database failure is collected rather than stopping the uninstall, so
                 // later steps still run and all messages are shown together at the end.
-                if(IisRemoveAppPool(pappPool) != 0)
+                if(IisRemoveAppPool(pAppPool) != 0)
                 {
                     sb.AppendLine("An error occurred while removing the application pool. Please see the windows event log for detailed information.");
                 }
 
                 // A custom website owns the whole site, so the site is deleted; otherwise only the
                 // application under the existing site is removed.
-                if(pcustomWebsite == false)
+                if(pCustomWebsite == false)
                 {
-                    if(IisRemoveApp(pwebSiteName, pappName) != 0)
+                    if(IisRemoveApp(pWebSiteName, pAppName) != 0)
                     {
                         sb.AppendLine("An error occurred while removing the application. Please see the windows event log for detailed information.");
                     }
                 }
                 else
                 {
-                    if(IisRemoveWebSite(pwebSiteName) != 0)
+                    if(IisRemoveWebSite(pWebSiteName) != 0)
                     {
                         sb.AppendLine("An error occurred while removing the web site. Please see the windows event log for detailed information.");
                     }

@@ -47,7 +47,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup.Forms
         /// </summary>
         /// <param name="sender">Object that sent the event</param>
         /// <param name="e">Any optional event arguments</param>
-        private void Form1_Shown(object sender, EventArgs e)
+        private void GrantAccessToAllAccounts_Load(object sender, EventArgs e)
         {
             // This handler is wired to Load, not Shown, so it runs before the form first appears.
             WindowState = FormWindowState.Minimized;
@@ -191,7 +191,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup.Forms
                     MessageBoxIcon.Question,
                     MessageBoxDefaultButton.Button2);
 
-            if ((int) result == (int) DialogResult.Yes)
+            if (result == DialogResult.Yes)
             {
                 // Only a confirmed cancel sets a failure exit code, which the installer reads
                 // after the form closes.
@@ -324,7 +324,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup.Forms
             this.Name = "GrantAccessToAllAccounts";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "SpaceObServer Web Access - Setup";
-            this.Load += new System.EventHandler(this.Form1_Shown);
+            this.Load += new System.EventHandler(this.GrantAccessToAllAccounts_Load);
             this.groupBoxGrantAccessToAllAccounts.ResumeLayout(false);
             this.groupBoxGrantAccessToAllAccounts.PerformLayout();
             this.ResumeLayout(false);
