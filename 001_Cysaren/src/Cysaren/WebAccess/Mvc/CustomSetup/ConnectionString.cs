@@ -50,8 +50,7 @@ namespace Cysaren.WebAccess.Mvc.CustomSetup
 
         private void InstantiateOle()
         {
-            OleService oleService = this.oleService;
-            if (oleService == null)
+            if (this.oleService == null)
             {
                 LogText("Start create an Ole Instance");
                 this.oleService = new OleService();
