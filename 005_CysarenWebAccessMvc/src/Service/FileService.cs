@@ -140,11 +140,11 @@ public static class FileService
 
 		if (pInfoTypes != null)
 		{
-			foreach (InfoType pInfoType in pInfoTypes)
+			foreach (InfoType lInfoType in pInfoTypes)
 			{
-				if (pInfoType.Selected)
+				if (lInfoType.Selected)
 				{
-					hashedNameBuilder.Append(pInfoType.Name);
+					hashedNameBuilder.Append(lInfoType.Name);
 				}
 			}
 		}
